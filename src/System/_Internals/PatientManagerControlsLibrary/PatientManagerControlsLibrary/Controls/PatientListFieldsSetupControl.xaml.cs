@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using System.Windows;
+using PatientManagerControlsLibrary.ViewModel;
+using Microsoft.Windows.Controls;
+
+namespace PatientManagerControlsLibrary.Controls
+{
+    /// <summary>
+    /// Interaction logic for PatientListFieldsSetupControl.xaml
+    /// </summary>
+    public partial class PatientListFieldsSetupControl : UserControl
+    {
+        public PatientListFieldsSetupControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

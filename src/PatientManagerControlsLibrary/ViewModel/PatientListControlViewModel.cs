@@ -12,7 +12,7 @@ using System.ComponentModel;
 using System.Windows.Data;
 using System.Windows.Threading;
 using System.Collections.Specialized;
-using Privevex.Noah.BusinessAPI;
+using Himsa.Noah.BusinessAPI;
 using System.Globalization;
 using BusinessSystemExternalControlsLibrary;
 using BusinessSystemExternalControlsLibrary.Controls;
@@ -28,7 +28,7 @@ using PatientManagerControlsLibrary.Controls;
 using PatientManagerControlsLibrary.View;
 using Microsoft.Win32;
 using System.IO;
-using Microsoft.Practices.Unity;
+using Unity;
 using CommonControlsLibrary;
 using System.Windows.Media;
 using Privevex.Noah.EQATECLog;
@@ -1986,6 +1986,7 @@ namespace PatientManagerControlsLibrary.ViewModel
             {
                 _patientManager = patientManager;
                 _patientID = patientID;
+                _wsiHelper = new GPDPForWSI(_businessApi);
 
                 EnableImportExport();
 

@@ -2,7 +2,6 @@ using BusinessSystemExternalControlsLibrary;
 using Himsa.Noah.BusinessAPI;
 using System.Windows;
 using System.Windows.Threading;
-using Himsa.Noah.Common;
 using System.Windows.Controls;
 
 

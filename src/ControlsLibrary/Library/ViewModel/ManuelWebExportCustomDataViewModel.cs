@@ -3,7 +3,6 @@ using Himsa.Noah.BusinessAPI;
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using Himsa.Noah.Common;
 using System.Windows.Controls;
 
 namespace PatientManagerControlsLibrary.ViewModel

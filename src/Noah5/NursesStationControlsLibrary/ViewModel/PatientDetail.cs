@@ -3,7 +3,6 @@ using System.Linq;
 using NoahSystemCS_SharedLib;
 using BusinessSystemExternalControlsLibrary;
 using CommonControlsLibrary.Model;
-using BusinessAPI.Session_Data;
 
 namespace PatientManagerControlsLibrary.ViewModel
 {

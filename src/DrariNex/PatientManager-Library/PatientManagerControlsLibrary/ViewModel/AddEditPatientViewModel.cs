@@ -18,7 +18,7 @@ using CommonControlsLibrary.Implementation;
 using CommonControlsLibrary.Model;
 using CommonControlsLibrary.ViewModel;
 using NoahSystemCS_SharedLib;
-using Himsa.Noah.EQATECLog;
+using Privevex.Noah.EQATECLog;
 using PatientManagerControlsLibrary.Implementation;
 using log4net.Appender;
 using log4net.Layout;

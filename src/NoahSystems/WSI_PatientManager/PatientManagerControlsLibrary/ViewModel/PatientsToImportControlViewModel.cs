@@ -17,7 +17,7 @@ namespace PatientManagerControlsLibrary.ViewModel
         #region Private Members
         private List<BindablePatientData> _patients;
         private BindablePatientData _selectedPatient;
-        private Privevex.Noah.BusinessAPI.BusinessAPI _businessApi;
+        private Himsa.Noah.BusinessAPI.BusinessAPI _businessApi;
         private PatientManager _patientManager;
         private Noah4Patient[] _existingDbPatients;
         private bool _allPatientsLoaded;
@@ -133,7 +133,7 @@ namespace PatientManagerControlsLibrary.ViewModel
         #endregion
 
         #region Constructors
-        public PatientsToImportControlViewModel(Privevex.Noah.BusinessAPI.BusinessAPI businessApi, PatientManager patientManager, GPDPForWSI wsiHelper)
+        public PatientsToImportControlViewModel(Himsa.Noah.BusinessAPI.BusinessAPI businessApi, PatientManager patientManager, GPDPForWSI wsiHelper)
         {
             this._businessApi = businessApi;
             this._patientManager = patientManager;

@@ -35,7 +35,7 @@ namespace PatientManagerControlsLibrary.ViewModel
         private double _maxValue;
         private double _progressBarValue;
 
-        private Privevex.Noah.BusinessAPI.BusinessAPI _businessApi;
+        private Himsa.Noah.BusinessAPI.BusinessAPI _businessApi;
         private PatientManager _patientManager;
         private string _progressBarHeader;
         private string _progressBarDesc;
@@ -354,7 +354,7 @@ namespace PatientManagerControlsLibrary.ViewModel
         #endregion
 
         #region Constructors
-        public ProgressBarControlViewModel(Privevex.Noah.BusinessAPI.BusinessAPI businessApi, PatientManager patientManager, ObservableCollection<object> selectedPatients, int patientsCount, bool isNative, bool isOther)
+        public ProgressBarControlViewModel(Himsa.Noah.BusinessAPI.BusinessAPI businessApi, PatientManager patientManager, ObservableCollection<object> selectedPatients, int patientsCount, bool isNative, bool isOther)
         {
             this._businessApi = businessApi;
             this._patientManager = patientManager;

@@ -11,14 +11,13 @@ using BusinessSystemExternalControlsLibrary.Implementation;
 using CommonControlsLibrary;
 using CommonControlsLibrary.Model;
 using CommonControlsLibrary.ViewModel;
-using CommonUtil;
 using Himsa.Noah.BusinessAPI;
 using log4net;
 using NoahSystemCS_SharedLib;
 
 namespace PatientManagerControlsLibrary.ViewModel
 {
-    public class PatientResolutionControlViewModel : BusinessSystemExternalControlsLibrary.ViewModelBase
+    public class PatientMergeControlViewModel : BusinessSystemExternalControlsLibrary.ViewModelBase
     {
         #region Fields
 
@@ -312,7 +311,7 @@ namespace PatientManagerControlsLibrary.ViewModel
         private string message1 = "";
         private string message2 = "";
 
-        public PatientResolutionControlViewModel(object sender, List<BindablePatientData> patientsToImport, Noah4Patient[] existingDbPatients, bool isAutomaticNumbering, Himsa.Noah.BusinessAPI.BusinessAPI businessApi)
+        public PatientMergeControlViewModel(object sender, List<BindablePatientData> patientsToImport, Noah4Patient[] existingDbPatients, bool isAutomaticNumbering, Himsa.Noah.BusinessAPI.BusinessAPI businessApi)
         {
             _businessApi = businessApi;
 

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using Microsoft.Windows.Controls;
 using PatientManagerControlsLibrary.ViewModel;
 
 namespace PatientManagerControlsLibrary.Controls
@@ -10,6 +9,33 @@ namespace PatientManagerControlsLibrary.Controls
         public ImportConflictSolverControl()
         {
             InitializeComponent();
+        }
+
+        private void OnSelectPatientChecked(object sender, RoutedEventArgs e)
+        {
+            var viewModel = DataContext as ImportConflictSolverControlViewModel;
+            if (viewModel != null)
+            {
+                viewModel.SelectPatientCheckedAction(((FrameworkElement)sender).DataContext);
+            }
+        }
+
+        private void OnShowPatientDetailsChecked(object sender, RoutedEventArgs e)
+        {
+            var viewModel = DataContext as ImportConflictSolverControlViewModel;
+            if (viewModel != null)
+            {
+                viewModel.ShowPatientDetailsCheckedAction(((FrameworkElement)sender).DataContext);
+            }
+        }
+
+        private void OnShowSessionsChecked(object sender, RoutedEventArgs e)
+        {
+            var viewModel = DataContext as ImportConflictSolverControlViewModel;
+            if (viewModel != null)
+            {
+                viewModel.ShowSessionsCheckedAction(((FrameworkElement)sender).DataContext);
+            }
         }
     }
 }

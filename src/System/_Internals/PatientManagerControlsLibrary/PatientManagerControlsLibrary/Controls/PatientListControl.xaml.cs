@@ -5,7 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows;
 using System.Windows.Input;
 using PatientManagerControlsLibrary.ViewModel;
-using Microsoft.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Threading;

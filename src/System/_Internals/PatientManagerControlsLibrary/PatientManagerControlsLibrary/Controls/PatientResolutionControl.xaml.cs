@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using Microsoft.Windows.Controls;
 using PatientManagerControlsLibrary.ViewModel;
 
 namespace PatientManagerControlsLibrary.Controls
@@ -13,6 +12,35 @@ namespace PatientManagerControlsLibrary.Controls
         public PatientResolutionControl()
         {
             InitializeComponent();
+        }
+
+        private PatientResolutionControlViewModel _viewModel;
+
+        private void SelectPatient_Checked(object sender, RoutedEventArgs e)
+        {
+            _viewModel = DataContext as PatientResolutionControlViewModel;
+            if (_viewModel != null)
+            {
+                _viewModel.SelectPatientCheckedAction(((FrameworkElement)sender).DataContext);
+            }
+        }
+
+        private void ShowPatientDetails_Checked(object sender, RoutedEventArgs e)
+        {
+            _viewModel = DataContext as PatientResolutionControlViewModel;
+            if (_viewModel != null)
+            {
+                _viewModel.ShowPatientDetailsCheckedAction(((FrameworkElement)sender).DataContext);
+            }
+        }
+
+        private void ShowSessions_Checked(object sender, RoutedEventArgs e)
+        {
+            _viewModel = DataContext as PatientResolutionControlViewModel;
+            if (_viewModel != null)
+            {
+                _viewModel.ShowSessionsCheckedAction(((FrameworkElement)sender).DataContext);
+            }
         }
     }
 }

@@ -1,10 +1,6 @@
-using PatientManagerServer.Common;
-using BusinessAPI;
-using PatientManagerServer.AddedClasses;
 using System.Windows;
 using NoahSystemCS_SharedLib;
-using CommonUtil;
-using Microsoft.Practices.Unity;
+using Unity;
 using BusinessSystemExternalControlsLibrary;
 using log4net;
 
@@ -12,6 +8,9 @@ namespace PatientManagerControlsLibrary.ViewModel
 {
     public class PatientResolutionControlViewModel : PatientMergeControlViewModel
     {
-
+        public PatientResolutionControlViewModel(object sender, System.Collections.Generic.List<CommonControlsLibrary.Model.BindablePatientData> patientsToImport, Noah4Patient[] existingDbPatients, bool isAutomaticNumbering, Himsa.Noah.BusinessAPI.BusinessAPI businessApi)
+            : base(sender, patientsToImport, existingDbPatients, isAutomaticNumbering, businessApi)
+        {
+        }
     }
 };

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
 using PatientManagerControlsLibrary.ViewModel;
-using Microsoft.Windows.Controls;
 
 namespace PatientManagerControlsLibrary.Controls
 {

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace PatientManagerControlsLibrary
+{
+    public partial class PatientResolutionWindow : Window
+    {
+        public PatientResolutionWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace PatientManagerControlsLibrary
+{
+    public partial class ProgressBarWindow : Window
+    {
+        public ProgressBarWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

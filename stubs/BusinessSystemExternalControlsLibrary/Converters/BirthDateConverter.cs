@@ -1,0 +1,36 @@
+// Stand-in for the host's BusinessSystemExternalControlsLibrary: shows a date as a short date in the binding's culture, and no date (DateTime.MinValue) as "".
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace BusinessSystemExternalControlsLibrary.Converters
+{
+    public class BirthDateConverter : IValueConverter
+    {
+        #region IValueConverter
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value is DateTime)
+            {
+                var date = (DateTime)value;
+                return date == DateTime.MinValue ? "" : date.ToString("d", culture ?? CultureInfo.CurrentCulture);
+            }
+
+            return value == null ? "" : value.ToString();
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var text = value as string;
+            DateTime date;
+            if (!string.IsNullOrWhiteSpace(text) &&
+                DateTime.TryParse(text, culture ?? CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
+                return date;
+
+            return DateTime.MinValue;
+        }
+
+        #endregion
+    }
+}

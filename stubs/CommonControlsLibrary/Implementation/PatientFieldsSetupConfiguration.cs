@@ -1,0 +1,157 @@
+// Stand-in for the host's CommonControlsLibrary: PatientFieldsSetupConfiguration is the field setup of the add/edit
+// patient form (which fields the form shows, in the normal or only in the advanced view, which are required),
+// saved with the host; it builds the form (PatientFieldsForm) and keeps the state the form shares with its view model
+// (image to save, image button background).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using BusinessSystemExternalControlsLibrary.Model;
+using CommonControlsLibrary.Model;
+using Himsa.Noah.BusinessAPI;
+
+namespace CommonControlsLibrary.Implementation
+{
+    public class PatientFieldsSetupConfiguration
+    {
+        #region Delegates and events
+
+        public delegate void CategoryFieldsChanged(object sender);
+
+        public event CategoryFieldsChanged CategoryFieldsChangedEvent;
+
+        #endregion
+
+        #region Fields
+
+        internal const string Setup = "PatientForm";
+
+        private readonly BusinessAPI _businessApi;
+        private readonly BindableUserRights _userRights;
+        private readonly List<PatientField> _patientFields;
+        private Image _imageToSave;
+
+        #endregion
+
+        #region Constructors
+
+        public PatientFieldsSetupConfiguration(BusinessAPI businessApi, byte[] configData, BindableUserRights userRights)
+        {
+            _businessApi = businessApi;
+            _userRights = userRights;
+            ApplyConfigData(_businessApi, configData);
+            _patientFields = PatientFieldStore.Load(_businessApi, Setup, GetDefaultFields);
+        }
+
+        #endregion
+
+        #region Properties
+
+        public bool IsEdit { get; set; }
+
+        public int PatientId { get; set; }
+
+        public ButtonBackground ObjButtonBackground { get; set; }
+
+        public bool IsImageChanged { get; set; }
+
+        /// <summary>
+        /// The image the user picked in the form; setting a new one marks the image as changed.
+        /// </summary>
+        public Image ImageToSave
+        {
+            get { return _imageToSave; }
+            set
+            {
+                if (_imageToSave != value)
+                {
+                    _imageToSave = value;
+                    IsImageChanged = true;
+                }
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public List<PatientField> GetRequiredFields()
+        {
+            return _patientFields.Where(f => f.IsRequired).OrderBy(f => f.Index).ToList();
+        }
+
+        /// <summary>
+        /// The form's normal view: the fields shown in the normal view.
+        /// </summary>
+        public UIElement GetNormalViewFieldsUI(BindablePatient patient)
+        {
+            return PatientFieldsForm.Build(_patientFields.Where(f => f.IsActive && f.IsVisble).OrderBy(f => f.Index), patient, this, "Normal");
+        }
+
+        /// <summary>
+        /// The form's advanced view: the fields shown on the form but not in the normal view.
+        /// </summary>
+        public UIElement GetAdvancedViewFieldsUI(BindablePatient patient)
+        {
+            return PatientFieldsForm.Build(_patientFields.Where(f => f.IsActive && !f.IsVisble).OrderBy(f => f.Index), patient, this, "Advanced");
+        }
+
+        internal void InvokeCategoryFieldsChanged()
+        {
+            CategoryFieldsChanged handler = CategoryFieldsChangedEvent;
+            if (handler != null)
+            {
+                handler(this);
+            }
+        }
+
+        /// <summary>
+        /// Host configuration data, when given, names the required fields of the form (see PatientFieldStore).
+        /// </summary>
+        internal static void ApplyConfigData(BusinessAPI businessApi, byte[] configData)
+        {
+            if (configData == null || configData.Length == 0)
+            {
+                return;
+            }
+
+            HashSet<string> required = PatientFieldStore.ReadRequiredFieldIDs(configData);
+            PatientFieldStore.Change(businessApi, Setup, GetDefaultFields, saved =>
+            {
+                foreach (PatientField field in saved)
+                {
+                    field.IsRequired = required.Contains(field.ID);
+                    if (field.IsRequired)
+                    {
+                        field.IsActive = true;
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// The form's fields: IsActive = on the form, IsVisble = in the normal view (else only in the advanced view), IsRequired = must be filled in.
+        /// </summary>
+        internal static IEnumerable<PatientField> GetDefaultFields()
+        {
+            string[] normal = { "PatientNo", "FirstName", "LastName", "Gender", "BirthDate", "Address1", "ZipCode", "City", "HomeTelephone", "EMail" };
+            string[] advanced = { "MiddleName", "ActivePatient", "Salutation", "Title", "Address2", "Address3", "Province", "Country", "WorkTelephone",
+                                  "MobileTelephone", "SSNumber", "Physician", "Referral", "Insurance1", "Insurance2", "Other1", "Other2",
+                                  "Comments", "Image", "Category" };
+            string[] required = { "FirstName", "LastName" };
+
+            int index = 0;
+            foreach (string id in normal)
+            {
+                yield return new PatientField(id, index++, true, true, required.Contains(id));
+            }
+            foreach (string id in advanced)
+            {
+                yield return new PatientField(id, index++, true, false, required.Contains(id));
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,520 @@
+// Stand-in for the Noah host's database: one in-memory store of patients, sessions, actions, categories and their
+// references, comments, patient data (pictures), users, the web-service-import (WSI) queue and patient locks.
+// BusinessAPI.HandleNoahDataWrapper, PatientManagerServer.PatientManager, UserManager and the import/export classes
+// all read and write it; every method is thread-safe, takes copies in and hands copies out.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NoahSystemCS_SharedLib;
+using UserManager;
+
+namespace Himsa.Noah.BusinessAPI
+{
+    internal sealed class NoahDatabase
+    {
+        #region Fields
+
+        private readonly object _sync = new object();
+
+        private readonly Dictionary<int, Noah4Patient> _patients = new Dictionary<int, Noah4Patient>();
+        private readonly Dictionary<int, long> _patientChanges = new Dictionary<int, long>();
+        private readonly Dictionary<int, Noah4Session> _sessions = new Dictionary<int, Noah4Session>();
+        private readonly Dictionary<int, Noah4Action> _actions = new Dictionary<int, Noah4Action>();
+        private readonly List<Noah4Category> _categories = new List<Noah4Category>();
+        private readonly List<Noah4CategoryReference> _categoryReferences = new List<Noah4CategoryReference>();
+        private readonly Dictionary<Tuple<int, int>, byte[]> _comments = new Dictionary<Tuple<int, int>, byte[]>();
+        private readonly Dictionary<Tuple<int, PatientDataTypesEnum>, byte[]> _patientData = new Dictionary<Tuple<int, PatientDataTypesEnum>, byte[]>();
+        private readonly List<User> _users = new List<User>();
+        private readonly List<Noah4WSIPatientActions> _wsiQueue = new List<Noah4WSIPatientActions>();
+        private readonly Dictionary<int, int> _locks = new Dictionary<int, int>();
+
+        private int _lastPatientId;
+        private int _lastSessionId;
+        private int _lastActionId;
+        private int _lastCategoryId;
+        private int _lastUserId;
+        private int _lastWsiId;
+        private int _lastCommentNo;
+        private long _changeCounter;
+
+        #endregion
+
+        #region Patients
+
+        /// <summary>
+        /// All patients, by ID.
+        /// </summary>
+        public Noah4Patient[] GetPatients()
+        {
+            lock (_sync)
+            {
+                return _patients.Values.OrderBy(p => p.ID).Select(p => p.CopyPatient()).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The patient with this ID, or null.
+        /// </summary>
+        public Noah4Patient GetPatient(int patientId)
+        {
+            lock (_sync)
+            {
+                Noah4Patient patient;
+                return _patients.TryGetValue(patientId, out patient) ? patient.CopyPatient() : null;
+            }
+        }
+
+        /// <summary>
+        /// Inserts the patient when its ID is 0 or unknown (new ID; new GUID and CreateDate now when not given), otherwise
+        /// overwrites the stored one (keeping its GUID and CreateDate when the given ones are empty). Returns the ID.
+        /// </summary>
+        public int SavePatient(Noah4Patient patient)
+        {
+            if (patient == null)
+                throw new ArgumentNullException("patient");
+
+            lock (_sync)
+            {
+                Noah4Patient stored;
+                if (patient.ID > 0 && _patients.TryGetValue(patient.ID, out stored))
+                {
+                    Guid guid = stored.PatientGUID;
+                    DateTime createDate = stored.CreateDate;
+                    stored.CopyFrom(patient);
+                    if (stored.PatientGUID == Guid.Empty)
+                        stored.PatientGUID = guid;
+                    if (stored.CreateDate == DateTime.MinValue)
+                        stored.CreateDate = createDate;
+                }
+                else
+                {
+                    stored = patient.CopyPatient();
+                    stored.ID = ++_lastPatientId;
+                    if (stored.PatientGUID == Guid.Empty)
+                        stored.PatientGUID = Guid.NewGuid();
+                    if (stored.CreateDate == DateTime.MinValue)
+                        stored.CreateDate = DateTime.Now;
+                    _patients.Add(stored.ID, stored);
+                }
+
+                _patientChanges[stored.ID] = ++_changeCounter;
+                return stored.ID;
+            }
+        }
+
+        /// <summary>
+        /// Deletes the patient with its sessions, actions, comments, patient data and category references.
+        /// </summary>
+        public bool DeletePatient(int patientId)
+        {
+            lock (_sync)
+            {
+                if (!_patients.Remove(patientId))
+                    return false;
+
+                _patientChanges.Remove(patientId);
+                foreach (int sessionId in _sessions.Values.Where(s => s.PatientID == patientId).Select(s => s.ID).ToList())
+                {
+                    _sessions.Remove(sessionId);
+                    foreach (int actionId in _actions.Values.Where(a => a.SessionID == sessionId).Select(a => a.ID).ToList())
+                        _actions.Remove(actionId);
+                }
+                foreach (var key in _comments.Keys.Where(k => k.Item1 == patientId).ToList())
+                    _comments.Remove(key);
+                foreach (var key in _patientData.Keys.Where(k => k.Item1 == patientId).ToList())
+                    _patientData.Remove(key);
+                _categoryReferences.RemoveAll(r => r.PatientId == patientId);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Order of the last change: the higher, the more recently the patient was created or changed (0 if unknown).
+        /// </summary>
+        public long GetChangeStamp(int patientId)
+        {
+            lock (_sync)
+            {
+                long stamp;
+                return _patientChanges.TryGetValue(patientId, out stamp) ? stamp : 0;
+            }
+        }
+
+        /// <summary>
+        /// ID of the (first) patient with this patient number, 0 if none or the number is empty.
+        /// </summary>
+        public int FindPatientIdByPatientNo(string patientNo)
+        {
+            if (string.IsNullOrEmpty(patientNo))
+                return 0;
+
+            lock (_sync)
+            {
+                return _patients.Values.Where(p => p.PatientNo == patientNo).Select(p => p.ID).DefaultIfEmpty(0).Min();
+            }
+        }
+
+        /// <summary>
+        /// ID of the patient linked to this back-end system patient ID, 0 if none or the ID is empty.
+        /// </summary>
+        public int FindPatientIdByBackEndSystemPatientId(string backEndSystemPatientId)
+        {
+            if (string.IsNullOrEmpty(backEndSystemPatientId))
+                return 0;
+
+            lock (_sync)
+            {
+                return _patients.Values.Where(p => p.BackEndSystemPatientId == backEndSystemPatientId).Select(p => p.ID).DefaultIfEmpty(0).Min();
+            }
+        }
+
+        public bool SetBackEndSystemPatientId(int patientId, string backEndSystemPatientId)
+        {
+            lock (_sync)
+            {
+                Noah4Patient stored;
+                if (!_patients.TryGetValue(patientId, out stored))
+                    return false;
+
+                stored.BackEndSystemPatientId = backEndSystemPatientId ?? string.Empty;
+                _patientChanges[patientId] = ++_changeCounter;
+                return true;
+            }
+        }
+
+        #endregion
+
+        #region Sessions and Actions
+
+        /// <summary>
+        /// The patient's sessions, oldest first.
+        /// </summary>
+        public Noah4Session[] GetSessions(int patientId)
+        {
+            lock (_sync)
+            {
+                return _sessions.Values.Where(s => s.PatientID == patientId).OrderBy(s => s.CreateDate).ThenBy(s => s.ID)
+                    .Select(s => s.Copy()).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Inserts (ID 0 or unknown) or updates a session of an existing patient; returns the stored session.
+        /// </summary>
+        public Noah4Session SaveSession(Noah4Session session)
+        {
+            if (session == null)
+                throw new ArgumentNullException("session");
+
+            lock (_sync)
+            {
+                if (!_patients.ContainsKey(session.PatientID))
+                    throw new ArgumentException("No patient with ID " + session.PatientID);
+
+                var stored = session.Copy();
+                if (stored.CreateDate == DateTime.MinValue)
+                    stored.CreateDate = DateTime.Now;
+                if (stored.ID <= 0 || !_sessions.ContainsKey(stored.ID))
+                    stored.ID = ++_lastSessionId;
+                _sessions[stored.ID] = stored;
+                _patientChanges[stored.PatientID] = ++_changeCounter;
+                return stored.Copy();
+            }
+        }
+
+        /// <summary>
+        /// The session's actions, in the order they were stored.
+        /// </summary>
+        public Noah4Action[] GetActions(int sessionId)
+        {
+            lock (_sync)
+            {
+                return _actions.Values.Where(a => a.SessionID == sessionId).OrderBy(a => a.ID).Select(a => a.Copy()).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Inserts (ID 0 or unknown) or updates an action of an existing session; returns the stored action.
+        /// </summary>
+        public Noah4Action SaveAction(Noah4Action action)
+        {
+            if (action == null)
+                throw new ArgumentNullException("action");
+
+            lock (_sync)
+            {
+                Noah4Session session;
+                if (!_sessions.TryGetValue(action.SessionID, out session))
+                    throw new ArgumentException("No session with ID " + action.SessionID);
+
+                var stored = action.Copy();
+                if (stored.CreateDate == DateTime.MinValue)
+                    stored.CreateDate = DateTime.Now;
+                if (stored.ID <= 0 || !_actions.ContainsKey(stored.ID))
+                    stored.ID = ++_lastActionId;
+                _actions[stored.ID] = stored;
+                _patientChanges[session.PatientID] = ++_changeCounter;
+                return stored.Copy();
+            }
+        }
+
+        #endregion
+
+        #region Comments and Patient Data
+
+        /// <summary>
+        /// The patient's comment of this type as stored, or null.
+        /// </summary>
+        public byte[] GetComment(int patientId, int commentType)
+        {
+            lock (_sync)
+            {
+                byte[] data;
+                return _comments.TryGetValue(Tuple.Create(patientId, commentType), out data) ? (byte[])data.Clone() : null;
+            }
+        }
+
+        /// <summary>
+        /// Stores (null or empty: removes) the patient's comment of this type; returns the number of this save.
+        /// </summary>
+        public int SaveComment(int patientId, int commentType, byte[] data)
+        {
+            lock (_sync)
+            {
+                if (!_patients.ContainsKey(patientId))
+                    throw new ArgumentException("No patient with ID " + patientId);
+
+                var key = Tuple.Create(patientId, commentType);
+                if (data == null || data.Length == 0)
+                    _comments.Remove(key);
+                else
+                    _comments[key] = (byte[])data.Clone();
+                _patientChanges[patientId] = ++_changeCounter;
+                return ++_lastCommentNo;
+            }
+        }
+
+        /// <summary>
+        /// The patient's data of this type (e.g. the picture) as stored, or null.
+        /// </summary>
+        public byte[] GetPatientData(int patientId, PatientDataTypesEnum dataType)
+        {
+            lock (_sync)
+            {
+                byte[] data;
+                return _patientData.TryGetValue(Tuple.Create(patientId, dataType), out data) ? (byte[])data.Clone() : null;
+            }
+        }
+
+        /// <summary>
+        /// Stores (null or empty: removes) the patient's data of this type.
+        /// </summary>
+        public void SavePatientData(int patientId, PatientDataTypesEnum dataType, byte[] data)
+        {
+            lock (_sync)
+            {
+                if (!_patients.ContainsKey(patientId))
+                    throw new ArgumentException("No patient with ID " + patientId);
+
+                var key = Tuple.Create(patientId, dataType);
+                if (data == null || data.Length == 0)
+                    _patientData.Remove(key);
+                else
+                    _patientData[key] = (byte[])data.Clone();
+                _patientChanges[patientId] = ++_changeCounter;
+            }
+        }
+
+        #endregion
+
+        #region Categories
+
+        /// <summary>
+        /// The defined categories, by Order.
+        /// </summary>
+        public Noah4Category[] GetCategories()
+        {
+            lock (_sync)
+            {
+                return _categories.OrderBy(c => c.Order).ThenBy(c => c.id).Select(c => c.Copy()).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Defines a category; returns it with its new id.
+        /// </summary>
+        public Noah4Category AddCategory(Noah4Category category)
+        {
+            if (category == null)
+                throw new ArgumentNullException("category");
+
+            lock (_sync)
+            {
+                var stored = category.Copy();
+                stored.id = ++_lastCategoryId;
+                _categories.Add(stored);
+                return stored.Copy();
+            }
+        }
+
+        public Noah4CategoryReference[] GetCategoryReferences(int patientId)
+        {
+            lock (_sync)
+            {
+                return _categoryReferences.Where(r => r.PatientId == patientId)
+                    .Select(r => new Noah4CategoryReference() { PatientId = r.PatientId, CategoryId = r.CategoryId }).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Puts the patient in the category (once); false when the patient or the category is unknown.
+        /// </summary>
+        public bool AddCategoryReference(int patientId, int categoryId)
+        {
+            lock (_sync)
+            {
+                if (!_patients.ContainsKey(patientId) || !_categories.Any(c => c.id == categoryId))
+                    return false;
+
+                if (!_categoryReferences.Any(r => r.PatientId == patientId && r.CategoryId == categoryId))
+                    _categoryReferences.Add(new Noah4CategoryReference() { PatientId = patientId, CategoryId = categoryId });
+                return true;
+            }
+        }
+
+        public bool RemoveCategoryReference(int patientId, int categoryId)
+        {
+            lock (_sync)
+            {
+                return _categoryReferences.RemoveAll(r => r.PatientId == patientId && r.CategoryId == categoryId) > 0;
+            }
+        }
+
+        #endregion
+
+        #region Users
+
+        /// <summary>
+        /// Adds a user; returns it with its new UserID.
+        /// </summary>
+        public User AddUser(User user)
+        {
+            if (user == null)
+                throw new ArgumentNullException("user");
+
+            lock (_sync)
+            {
+                var stored = user.Copy();
+                stored.UserID = ++_lastUserId;
+                _users.Add(stored);
+                return stored.Copy();
+            }
+        }
+
+        public User GetUser(int userId)
+        {
+            lock (_sync)
+            {
+                var user = _users.FirstOrDefault(u => u.UserID == userId);
+                return user == null ? null : user.Copy();
+            }
+        }
+
+        public User[] GetUsers()
+        {
+            lock (_sync)
+            {
+                return _users.Select(u => u.Copy()).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// ID of the user with these initials (case-insensitive), 0 if none.
+        /// </summary>
+        public int FindUserIdByInitials(string initials)
+        {
+            if (string.IsNullOrWhiteSpace(initials))
+                return 0;
+
+            lock (_sync)
+            {
+                var user = _users.FirstOrDefault(u => string.Equals(u.Initials, initials.Trim(), StringComparison.OrdinalIgnoreCase));
+                return user == null ? 0 : user.UserID;
+            }
+        }
+
+        #endregion
+
+        #region Web Service Import Queue
+
+        /// <summary>
+        /// Queues an entry with a new WsiID (written back to the entry too); the patient's back-end system ID and Bespid
+        /// complete each other when one is missing.
+        /// </summary>
+        public int AddWsiEntry(Noah4WSIPatientActions entry)
+        {
+            if (entry == null)
+                throw new ArgumentNullException("entry");
+
+            lock (_sync)
+            {
+                entry.WsiID = ++_lastWsiId;
+                var stored = entry.Copy();
+                if (stored.Patient == null)
+                    stored.Patient = new Noah4Patient();
+                if (string.IsNullOrEmpty(stored.Bespid))
+                    stored.Bespid = stored.Patient.BackEndSystemPatientId;
+                else if (string.IsNullOrEmpty(stored.Patient.BackEndSystemPatientId))
+                    stored.Patient.BackEndSystemPatientId = stored.Bespid;
+                _wsiQueue.Add(stored);
+                return stored.WsiID;
+            }
+        }
+
+        public List<Noah4WSIPatientActions> GetWsiEntries()
+        {
+            lock (_sync)
+            {
+                return _wsiQueue.Select(e => e.Copy()).ToList();
+            }
+        }
+
+        public bool RemoveWsiEntry(int wsiId)
+        {
+            lock (_sync)
+            {
+                return _wsiQueue.RemoveAll(e => e.WsiID == wsiId) > 0;
+            }
+        }
+
+        #endregion
+
+        #region Locks
+
+        /// <summary>
+        /// Locks the patient for the user, true, when it is free or already the user's; otherwise false with the holder in lockedBy.
+        /// </summary>
+        public bool TryLockPatient(int patientId, int userId, out int lockedBy)
+        {
+            lock (_sync)
+            {
+                if (_locks.TryGetValue(patientId, out lockedBy) && lockedBy != userId)
+                    return false;
+
+                _locks[patientId] = userId;
+                lockedBy = userId;
+                return true;
+            }
+        }
+
+        public void UnlockPatient(int patientId)
+        {
+            lock (_sync)
+            {
+                _locks.Remove(patientId);
+            }
+        }
+
+        #endregion
+    }
+}

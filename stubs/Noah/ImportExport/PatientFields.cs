@@ -1,0 +1,127 @@
+// Stand-in for the Noah host's PatientManagerServer.ImportExport: the patient fields that its CSV, XML, NHA and NHAX
+// files carry, by name, with their text form (dates yyyy-MM-dd[THH:mm:ss], numbers and GUIDs invariant, empty for none).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using System.Xml.Linq;
+using NoahSystemCS_SharedLib;
+
+namespace PatientManagerServer.ImportExport
+{
+    internal static class PatientFields
+    {
+        #region Fields
+
+        /// <summary>
+        /// The exported fields, in file order (the database's own IDs, UserID and BackEndSystemPatientId stay out).
+        /// </summary>
+        public static readonly string[] Names =
+        {
+            "PatientNo", "FirstName", "MiddleName", "LastName", "Gender", "BirthDate", "Title", "Salutation",
+            "Address1", "Address2", "Address3", "Zip", "City", "Province", "Country",
+            "HomePhone", "WorkPhone", "MobilePhone", "EMail", "SSNumber", "Physician", "Referral",
+            "Insurance1", "Insurance2", "Other1", "Other2", "ActivePatient", "PatientGUID", "CreateDate", "CreatedBy"
+        };
+
+        private static readonly string[] _dateFormats =
+        {
+            "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFFFFFF", "yyyyMMdd"
+        };
+
+        private static readonly Dictionary<string, PropertyInfo> _properties =
+            Names.ToDictionary(n => n, n => typeof(Noah4Patient).GetProperty(n), StringComparer.OrdinalIgnoreCase);
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// The field's name as written in Names, or null when it is not a patient field.
+        /// </summary>
+        public static string Find(string name)
+        {
+            PropertyInfo property;
+            return name != null && _properties.TryGetValue(name.Trim(), out property) ? property.Name : null;
+        }
+
+        public static string GetText(Noah4Patient patient, string name)
+        {
+            object value = _properties[name].GetValue(patient, null);
+            if (value is DateTime)
+            {
+                var date = (DateTime)value;
+                if (date == DateTime.MinValue)
+                    return string.Empty;
+                return date.ToString(date.TimeOfDay == TimeSpan.Zero ? _dateFormats[0] : _dateFormats[1], CultureInfo.InvariantCulture);
+            }
+            if (value is Guid)
+                return (Guid)value == Guid.Empty ? string.Empty : ((Guid)value).ToString("D");
+            if (value is short)
+                return ((short)value).ToString(CultureInfo.InvariantCulture);
+            return (string)value ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Sets the field from its text; FormatException (naming the field) when the text is not a value of the field.
+        /// </summary>
+        public static void SetText(Noah4Patient patient, string name, string text)
+        {
+            PropertyInfo property = _properties[name];
+            string value = (text ?? string.Empty).Trim();
+            try
+            {
+                if (property.PropertyType == typeof(string))
+                    property.SetValue(patient, text ?? string.Empty, null);
+                else if (property.PropertyType == typeof(DateTime))
+                    property.SetValue(patient, value.Length == 0 ? DateTime.MinValue : ParseDate(value), null);
+                else if (property.PropertyType == typeof(Guid))
+                    property.SetValue(patient, value.Length == 0 ? Guid.Empty : Guid.Parse(value), null);
+                else
+                    property.SetValue(patient, value.Length == 0 ? (short)0 : short.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture), null);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                throw new FormatException(string.Format("'{0}' is not a valid {1}", text, property.Name), ex);
+            }
+        }
+
+        /// <summary>
+        /// Writes every field as a child element of the element that is open.
+        /// </summary>
+        public static void WriteXml(XmlWriter writer, Noah4Patient patient)
+        {
+            foreach (string name in Names)
+                writer.WriteElementString(name, GetText(patient, name));
+        }
+
+        /// <summary>
+        /// Sets the fields from the child elements of element that are named after one (other children are left alone).
+        /// </summary>
+        public static void ReadXml(XElement element, Noah4Patient patient)
+        {
+            foreach (XElement child in element.Elements())
+            {
+                string name = Find(child.Name.LocalName);
+                if (name != null)
+                    SetText(patient, name, child.Value);
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        private static DateTime ParseDate(string text)
+        {
+            DateTime date;
+            if (DateTime.TryParseExact(text, _dateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                return date;
+            return DateTime.Parse(text, CultureInfo.CurrentCulture);
+        }
+
+        #endregion
+    }
+}

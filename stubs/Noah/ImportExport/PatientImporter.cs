@@ -1,0 +1,258 @@
+// Stand-in for the Noah host's PatientManagerServer.ImportExport: what its CSV, NHA and NHAX importers share, putting
+// one imported patient (and its sessions and actions) into the in-memory Noah database as its ImportOption says:
+// OVERWRITE_NEW adds it as a new patient; NEW_PATIENTID replaces the patient forcedid (deleted with everything it held)
+// by it under a new ID; NO_NEW_PATIENTID merges it into the patient forcedid (the fields it gives, the sessions and
+// actions that patient lacks); SKIP does nothing. Users are matched by their initials.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Himsa.Noah.BusinessAPI;
+using log4net;
+using NoahSystemCS_SharedLib;
+using UserManager;
+
+namespace PatientManagerServer.ImportExport
+{
+    internal sealed class PatientImporter
+    {
+        #region Fields
+
+        private static readonly ILog _log = LogManager.GetLogger(typeof(PatientImporter));
+
+        private static readonly string[] _keptOnMerge = { "PatientNo", "PatientGUID", "CreateDate", "CreatedBy" };
+
+        private readonly BusinessAPI _businessApi;
+        private readonly bool _isAutomaticNumbering;
+        private readonly Dictionary<int, string> _fileUserInitials = new Dictionary<int, string>();
+        private bool _isChanged;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// fileUsers: the users of the import file (null: none), whose IDs the file's patients and actions carry.
+        /// </summary>
+        public PatientImporter(BusinessAPI businessApi, bool isAutomaticNumbering, IEnumerable<User> fileUsers)
+        {
+            if (businessApi == null)
+                throw new ArgumentNullException("businessApi");
+
+            _businessApi = businessApi;
+            _isAutomaticNumbering = isAutomaticNumbering;
+            foreach (User user in fileUsers ?? Enumerable.Empty<User>())
+                _fileUserInitials[user.UserID] = user.Initials;
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Sessions and actions that could not be imported (logged).
+        /// </summary>
+        public int Errors { get; private set; }
+
+        private NoahDatabase Database
+        {
+            get { return _businessApi.Database; }
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Adds the users whose initials no user of the database has.
+        /// </summary>
+        public void ImportUsers(IEnumerable<User> users)
+        {
+            foreach (User user in users.Where(u => !string.IsNullOrWhiteSpace(u.Initials)))
+            {
+                if (Database.FindUserIdByInitials(user.Initials) == 0)
+                    Database.AddUser(new User() { UserName = user.UserName, Initials = user.Initials.Trim() });
+            }
+        }
+
+        /// <summary>
+        /// Imports the patient as its ImportOption says; returns its ID in the database (0 when skipped).
+        /// </summary>
+        public int ImportPatient(Noah4PatientDirectory patient, IEnumerable<SessionSection> sessions)
+        {
+            if (patient == null)
+                throw new ArgumentNullException("patient");
+
+            int patientId;
+            switch (patient.ImportOption)
+            {
+                case NativeImportOptions.SKIP:
+                    return 0;
+                case NativeImportOptions.NO_NEW_PATIENTID:
+                    patientId = Merge(patient);
+                    break;
+                case NativeImportOptions.NEW_PATIENTID:
+                    Noah4Patient replaced = ExistingPatient(patient);
+                    Database.DeletePatient(replaced.ID);
+                    patientId = AddNew(patient, replaced);
+                    break;
+                default:
+                    patientId = AddNew(patient, null);
+                    break;
+            }
+
+            _isChanged = true;
+            if (sessions != null)
+                AddSessions(patientId, sessions, patient.ImportOption == NativeImportOptions.NO_NEW_PATIENTID);
+            return patientId;
+        }
+
+        /// <summary>
+        /// Tells the host's modules (notification PatientsChanged) when patients were imported since the last call.
+        /// </summary>
+        public void Finish(bool sendNotification)
+        {
+            if (sendNotification && _isChanged)
+            {
+                _businessApi.SendNotification(new Noah4Notification() { NotificationType = Noah4NotificationTypeEnum.PatientsChanged });
+                _isChanged = false;
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        private Noah4Patient ExistingPatient(Noah4PatientDirectory patient)
+        {
+            Noah4Patient existing = Database.GetPatient(patient.forcedid);
+            if (existing == null)
+                throw new InvalidOperationException(string.Format("Patient {0} {1} cannot be imported: the patient with ID {2} that it should {3} does not exist.",
+                    patient.FirstName, patient.LastName, patient.forcedid, patient.ImportOption == NativeImportOptions.NEW_PATIENTID ? "replace" : "be merged into"));
+            return existing;
+        }
+
+        /// <summary>
+        /// Adds the patient under a new ID. Its number stays when forced, or when it is given, free and numbering is manual;
+        /// otherwise it takes the replaced patient's number or, failing that, one made of its new ID.
+        /// </summary>
+        private int AddNew(Noah4PatientDirectory patient, Noah4Patient replaced)
+        {
+            Noah4Patient record = patient.CopyPatient();
+            record.ID = 0;
+            record.UserID = MapUser(patient.UserID, null);
+            if (record.PatientGUID != Guid.Empty && Database.GetPatients().Any(p => p.PatientGUID == record.PatientGUID))
+                record.PatientGUID = Guid.Empty;
+            if (record.PatientGUID == Guid.Empty && replaced != null)
+                record.PatientGUID = replaced.PatientGUID;
+
+            bool hasNumber = !string.IsNullOrWhiteSpace(record.PatientNo);
+            bool keepNumber = patient.ForceUseThisPatientNo
+                || (!_isAutomaticNumbering && (!hasNumber || Database.FindPatientIdByPatientNo(record.PatientNo) == 0));
+            if (!keepNumber)
+                record.PatientNo = replaced == null ? string.Empty : replaced.PatientNo;
+
+            record.ID = Database.SavePatient(record);
+            if (!keepNumber && string.IsNullOrWhiteSpace(record.PatientNo) && (hasNumber || _isAutomaticNumbering))
+            {
+                record.PatientNo = FreePatientNo(record.ID);
+                Database.SavePatient(record);
+            }
+            return record.ID;
+        }
+
+        /// <summary>
+        /// The fields the import gives replace the stored ones (not its number, GUID and creation); a zero gender or
+        /// active flag counts as not given.
+        /// </summary>
+        private int Merge(Noah4PatientDirectory patient)
+        {
+            Noah4Patient existing = ExistingPatient(patient);
+            foreach (string name in PatientFields.Names.Except(_keptOnMerge))
+            {
+                string text = PatientFields.GetText(patient, name);
+                if (text.Length > 0 && !(text == "0" && (name == "Gender" || name == "ActivePatient")))
+                    PatientFields.SetText(existing, name, text);
+            }
+            if (patient.ForceUseThisPatientNo)
+                existing.PatientNo = patient.PatientNo;
+            return Database.SavePatient(existing);
+        }
+
+        /// <summary>
+        /// Adds the sessions and their actions; when merging, a session created at the same time as a stored one goes
+        /// into that one, and an action that the stored session already holds is left out.
+        /// </summary>
+        private void AddSessions(int patientId, IEnumerable<SessionSection> sessions, bool merge)
+        {
+            Noah4Session[] stored = merge ? Database.GetSessions(patientId) : new Noah4Session[0];
+            foreach (SessionSection section in sessions)
+            {
+                Noah4Session session;
+                try
+                {
+                    session = stored.FirstOrDefault(s => s.CreateDate == section.CreateDate)
+                        ?? Database.SaveSession(new Noah4Session() { PatientID = patientId, CreateDate = section.CreateDate });
+                }
+                catch (Exception ex)
+                {
+                    _log.Error(string.Format("PatientImporter: the session of {0} of patient {1} could not be imported", section.CreateDate, patientId), ex);
+                    Errors += 1 + section.Actions.Count;
+                    continue;
+                }
+
+                Noah4Action[] present = Database.GetActions(session.ID);
+                foreach (Noah4Action action in section.Actions.Where(a => !present.Any(p => IsSameAction(p, a))))
+                {
+                    try
+                    {
+                        Noah4Action copy = action.Copy();
+                        copy.ID = 0;
+                        copy.SessionID = session.ID;
+                        copy.UserInitials = string.IsNullOrWhiteSpace(action.UserInitials) ? FileUserInitials(action.UserID) : action.UserInitials;
+                        copy.UserID = MapUser(action.UserID, copy.UserInitials);
+                        Database.SaveAction(copy);
+                    }
+                    catch (Exception ex)
+                    {
+                        _log.Error(string.Format("PatientImporter: an action of module {0} of patient {1} could not be imported", action.ModuleID, patientId), ex);
+                        Errors++;
+                    }
+                }
+            }
+        }
+
+        private static bool IsSameAction(Noah4Action a, Noah4Action b)
+        {
+            return a.CreateDate == b.CreateDate && a.ModuleID == b.ModuleID && a.DataTypeCode == b.DataTypeCode && a.DataFmtStd == b.DataFmtStd
+                && (a.Description ?? string.Empty) == (b.Description ?? string.Empty)
+                && (a.PublicBlob ?? new byte[0]).SequenceEqual(b.PublicBlob ?? new byte[0]);
+        }
+
+        /// <summary>
+        /// The database's user with these initials or, when none are given, with the initials of the file's user.
+        /// </summary>
+        private int MapUser(int fileUserId, string initials)
+        {
+            return Database.FindUserIdByInitials(string.IsNullOrWhiteSpace(initials) ? FileUserInitials(fileUserId) : initials);
+        }
+
+        private string FileUserInitials(int fileUserId)
+        {
+            string initials;
+            return _fileUserInitials.TryGetValue(fileUserId, out initials) ? initials : string.Empty;
+        }
+
+        /// <summary>
+        /// The patient's ID as a seven-digit number, with a suffix when another patient holds that number.
+        /// </summary>
+        private string FreePatientNo(int patientId)
+        {
+            string number = patientId.ToString("D7");
+            for (int i = 1; Database.FindPatientIdByPatientNo(number) != 0 && Database.FindPatientIdByPatientNo(number) != patientId; i++)
+                number = patientId.ToString("D7") + "-" + i;
+            return number;
+        }
+
+        #endregion
+    }
+}

@@ -604,6 +604,7 @@ namespace PatientManagerControlsLibrary.ViewModel
 
                     Patients.Clear();
                     Patients.AddRange(patients);
+                    _canScroll = false;
 
                     NumberOfPatients = patients.Count.ToString(CultureInfo.InvariantCulture);
 
@@ -660,6 +661,7 @@ namespace PatientManagerControlsLibrary.ViewModel
 
             _lastColumnClicked = selectedColumn;
             _lastDirection = newDirection;
+            SelectedSortedColumn = selectedColumn;
 
             _configSettings.ClearSortValues();
             UpdateColumns();
@@ -1151,6 +1153,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                             {
                                 IsSimpleSearchEnabled = true;
                                 SearchText = BusinessSystemExternalControlsLibrary.Implementation.DefaultConfigurationData.GetResourceByName("AdvanceSearchRes:tbAdvancedSearch");
+                                _prevSearchString = "";
                             }, DispatcherPriority.DataBind); 
 
                         SetAdvanceSearchActive();
@@ -1832,6 +1835,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                 DropDownColumnsCollection.Clear();
                 CustomGridView.Columns.Clear();
                 SortByColumns.Clear();
+                SortByColumns.Add(_mostRecent);
 
                 CreateColumns();
                 UpdateColumns();
@@ -2151,6 +2155,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                         NumberOfPatients = Patients.Count.ToString();
                 }, DispatcherPriority.DataBind);
 
+                _canScroll = false;
                 StartStopAnimation(false);
             }
             catch (Exception ex)

@@ -337,6 +337,7 @@ namespace PatientManagerControlsLibrary.Controls
 
             
 
+            _viewModel = DataContext as PatientListControlViewModel;
             noOfSelectionChangedEvents++;
             oldActivePatient = _viewModel.ActivePatient;
             _oldSelectionChangedEventArgs = e;
@@ -365,9 +366,69 @@ namespace PatientManagerControlsLibrary.Controls
             {
                 lv.ScrollIntoView(lv.SelectedItem);
             }
+
+            ObservableCollection<object> selectedItems = new ObservableCollection<object>();
+            foreach (object item in lv.SelectedItems)
+            {
+                selectedItems.Add(item);
+            }
+            _viewModel.MouseLeftButtonDownAction(selectedItems);
         }
 
         #endregion List view's SelectionChanged Event
+
+        #region List view's ScrollChanged Event
+
+        private void listView_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            _viewModel = DataContext as PatientListControlViewModel;
+            if (_viewModel != null)
+            {
+                _viewModel.ScrollBarValueChangedAction(e.VerticalOffset);
+            }
+        }
+
+        #endregion List view's ScrollChanged Event
+
+        #region Search, Show All and Sort By Events
+
+        private void PART_SearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            _viewModel = DataContext as PatientListControlViewModel;
+            if (_viewModel != null)
+            {
+                _viewModel.SearchTextChangedAction(PART_SearchTextBox.Text);
+            }
+        }
+
+        private void chkShowAllPatients_Click(object sender, RoutedEventArgs e)
+        {
+            _viewModel = DataContext as PatientListControlViewModel;
+            if (_viewModel == null)
+            {
+                return;
+            }
+
+            if (chkShowAllPatients.IsChecked == true)
+            {
+                _viewModel.ShowAllCheckBoxCheckedAction(chkShowAllPatients);
+            }
+            else
+            {
+                _viewModel.ShowAllCheckBoxUncheckedAction(chkShowAllPatients);
+            }
+        }
+
+        private void cbSortBy_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            _viewModel = DataContext as PatientListControlViewModel;
+            if (_viewModel != null)
+            {
+                _viewModel.SortByDropDownOpenedAction(e);
+            }
+        }
+
+        #endregion Search, Show All and Sort By Events
 
         #region Right Click Events
 

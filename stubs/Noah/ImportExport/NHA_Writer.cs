@@ -44,7 +44,6 @@ namespace PatientManagerServer.ImportExport
         public RootSection rootsection;
 
         private readonly BusinessAPI _businessApi;
-        private readonly Dictionary<int, long> _patientOffsets = new Dictionary<int, long>();
         private BinaryWriter _writer;
 
         #endregion
@@ -90,19 +89,13 @@ namespace PatientManagerServer.ImportExport
         }
 
         /// <summary>
-        /// Writes the patient's section (once: a patient exported again keeps its section) and returns its offset;
-        /// ArgumentException when there is no such patient.
+        /// Writes the patient's section and returns its offset; ArgumentException when there is no such patient.
         /// </summary>
         public long ExportPatient(int patientId)
         {
-            long offset;
-            if (_patientOffsets.TryGetValue(patientId, out offset))
-                return offset;
-
             PatientSection section = PatientSection.FromDatabase(_businessApi.Database, patientId);
-            offset = Writer.BaseStream.Position;
+            long offset = Writer.BaseStream.Position;
             NhaLayout.WritePatient(Writer, section);
-            _patientOffsets.Add(patientId, offset);
             return offset;
         }
 
@@ -155,6 +148,5 @@ namespace PatientManagerServer.ImportExport
         }
 
         #endregion
-
     }
 }

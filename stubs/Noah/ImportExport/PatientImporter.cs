@@ -19,8 +19,6 @@ namespace PatientManagerServer.ImportExport
 
         private static readonly ILog _log = LogManager.GetLogger(typeof(PatientImporter));
 
-        private static readonly string[] _keptOnMerge = { "PatientNo", "PatientGUID", "CreateDate", "CreatedBy" };
-
         private readonly BusinessAPI _businessApi;
         private readonly bool _isAutomaticNumbering;
         private readonly Dictionary<int, string> _fileUserInitials = new Dictionary<int, string>();
@@ -161,18 +159,11 @@ namespace PatientManagerServer.ImportExport
         }
 
         /// <summary>
-        /// The fields the import gives replace the stored ones (not its number, GUID and creation); a zero gender or
-        /// active flag counts as not given.
+        /// The stored patient keeps its data; only a patient number the user entered replaces its number.
         /// </summary>
         private int Merge(Noah4PatientDirectory patient)
         {
             Noah4Patient existing = ExistingPatient(patient);
-            foreach (string name in PatientFields.Names.Except(_keptOnMerge))
-            {
-                string text = PatientFields.GetText(patient, name);
-                if (text.Length > 0 && !(text == "0" && (name == "Gender" || name == "ActivePatient")))
-                    PatientFields.SetText(existing, name, text);
-            }
             if (patient.ForceUseThisPatientNo)
                 existing.PatientNo = patient.PatientNo;
             return Database.SavePatient(existing);

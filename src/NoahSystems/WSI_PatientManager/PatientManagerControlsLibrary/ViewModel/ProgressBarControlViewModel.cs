@@ -500,8 +500,6 @@ namespace PatientManagerControlsLibrary.ViewModel
                             ClientInfo[cnt].FileOffset = (int)exporter.ExportPatient(p.ID);
                             cnt += 1;
 
-                            exporter.ExportPatient(p.ID);
-
                         }
                         catch (Exception ex)
                         {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Text;
 using CommonControlsLibrary.Model;
 using Himsa.Noah.BusinessAPI;
 
@@ -88,17 +87,6 @@ namespace CommonControlsLibrary.Implementation
                 }
                 change(saved);
             }
-        }
-
-        /// <summary>
-        /// Reads host configuration data: UTF-8 text naming the required fields, separated by commas or line breaks.
-        /// </summary>
-        internal static HashSet<string> ReadRequiredFieldIDs(byte[] configData)
-        {
-            string text = Encoding.UTF8.GetString(configData);
-            return new HashSet<string>(text.Split(new[] { ',', ';', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
-                                           .Select(s => s.Trim())
-                                           .Where(s => s.Length > 0));
         }
 
         private static Dictionary<string, List<PatientField>> GetSections(BusinessAPI businessApi)

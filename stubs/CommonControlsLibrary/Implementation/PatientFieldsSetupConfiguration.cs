@@ -40,7 +40,6 @@ namespace CommonControlsLibrary.Implementation
         {
             _businessApi = businessApi;
             _userRights = userRights;
-            ApplyConfigData(_businessApi, configData);
             _patientFields = PatientFieldStore.Load(_businessApi, Setup, GetDefaultFields);
         }
 
@@ -104,30 +103,6 @@ namespace CommonControlsLibrary.Implementation
             {
                 handler(this);
             }
-        }
-
-        /// <summary>
-        /// Host configuration data, when given, names the required fields of the form (see PatientFieldStore).
-        /// </summary>
-        internal static void ApplyConfigData(BusinessAPI businessApi, byte[] configData)
-        {
-            if (configData == null || configData.Length == 0)
-            {
-                return;
-            }
-
-            HashSet<string> required = PatientFieldStore.ReadRequiredFieldIDs(configData);
-            PatientFieldStore.Change(businessApi, Setup, GetDefaultFields, saved =>
-            {
-                foreach (PatientField field in saved)
-                {
-                    field.IsRequired = required.Contains(field.ID);
-                    if (field.IsRequired)
-                    {
-                        field.IsActive = true;
-                    }
-                }
-            });
         }
 
         /// <summary>

@@ -38,7 +38,6 @@ namespace CommonControlsLibrary.ViewModel
             Mode = mode;
             IsCategorySetup = isCategorySetup;
 
-            PatientFieldsSetupConfiguration.ApplyConfigData(_businessApi, configData);
             _patientFields = new ObservableCollection<PatientField>(
                 PatientFieldStore.Load(_businessApi, PatientFieldsSetupConfiguration.Setup, PatientFieldsSetupConfiguration.GetDefaultFields));
         }

@@ -46,6 +46,7 @@ namespace PatientManagerExample
                 _Window = this
             };
             viewModel.Init(patientManager);
+            businessApi.NotificationSent += notification => Dispatcher.BeginInvoke(new Action(viewModel.OnRefreshPatientList));
 
             patientListControl.DataContext = viewModel;
         }

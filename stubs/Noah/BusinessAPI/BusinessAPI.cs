@@ -15,10 +15,7 @@ namespace Himsa.Noah.BusinessAPI
 
         private static readonly ILog _log = LogManager.GetLogger(typeof(BusinessAPI));
 
-        private const int MaxNotifications = 100;
-
         private readonly NoahDatabase _database = new NoahDatabase();
-        private readonly List<Noah4Notification> _notifications = new List<Noah4Notification>();
 
         #endregion
 
@@ -60,19 +57,14 @@ namespace Himsa.Noah.BusinessAPI
 
         public List<object> RunningModules { get; private set; }
 
+        #endregion
+
+        #region Events
+
         /// <summary>
-        /// The last notifications sent, oldest first.
+        /// Raised for each notification sent, so that the host can pass it on to its modules.
         /// </summary>
-        public IList<Noah4Notification> Notifications
-        {
-            get
-            {
-                lock (_notifications)
-                {
-                    return _notifications.ToList().AsReadOnly();
-                }
-            }
-        }
+        public event Action<Noah4Notification> NotificationSent;
 
         #endregion
 
@@ -141,13 +133,10 @@ namespace Himsa.Noah.BusinessAPI
             if (notification == null)
                 return;
 
-            lock (_notifications)
-            {
-                _notifications.Add(notification);
-                if (_notifications.Count > MaxNotifications)
-                    _notifications.RemoveAt(0);
-            }
             _log.DebugFormat("BusinessAPI.SendNotification {0}", notification.NotificationType);
+            var handler = NotificationSent;
+            if (handler != null)
+                handler(notification);
         }
 
         #endregion

@@ -24,6 +24,8 @@ namespace PatientManagerExample
 
             var businessApi = new BusinessAPI() { IsWSIEnabled = true };
             businessApi.CurrentUser = businessApi.AddUser(new UserManager.User() { UserName = "Example User", Initials = "EU" });
+            businessApi.AddCategory(new Noah4Category() { Name = "Tinnitus", Color = "#FFCC00", Order = 1 });
+            businessApi.AddCategory(new Noah4Category() { Name = "Children", Color = "#3399FF", Order = 2 });
 
             var patientManager = new PatientManager(businessApi);
             PutPatient(patientManager, "1001", "Anna", "Berg", 2, new DateTime(1948, 3, 12));

@@ -25,9 +25,6 @@ namespace BusinessSystemExternalControlsLibrary
         /// </summary>
         public DelegateCommand(Action<T> executeMethod, bool isAutomaticRequeryDisabled)
         {
-            if (executeMethod == null)
-                throw new ArgumentNullException("executeMethod");
-
             _executeMethod = executeMethod;
         }
 
@@ -44,7 +41,7 @@ namespace BusinessSystemExternalControlsLibrary
 
         public void Execute(object parameter)
         {
-            _executeMethod(parameter == null ? default(T) : (T)parameter);
+            _executeMethod((T)parameter);
         }
 
         #endregion

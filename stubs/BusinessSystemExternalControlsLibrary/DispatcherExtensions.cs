@@ -10,10 +10,7 @@ namespace BusinessSystemExternalControlsLibrary
 
         public static void InvokeIfRequired(this Dispatcher dispatcher, Action action, DispatcherPriority priority)
         {
-            if (action == null)
-                return;
-
-            if (dispatcher == null || dispatcher.CheckAccess())
+            if (dispatcher.CheckAccess())
             {
                 action();
             }

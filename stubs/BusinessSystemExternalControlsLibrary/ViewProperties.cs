@@ -8,9 +8,6 @@ namespace BusinessSystemExternalControlsLibrary
         private bool _canEditPatient;
         private bool _canDeletePatient;
         private bool _isShowAllPatientsChecked;
-        private bool _isBusinessSystemMode;
-        private bool _isImportLaunchMode;
-        private string _fileNameToImport = "";
         private bool _isWSIEnabled;
         private bool _isImportExportEnabled;
 
@@ -57,44 +54,11 @@ namespace BusinessSystemExternalControlsLibrary
             }
         }
 
-        public bool IsBusinessSystemMode
-        {
-            get { return _isBusinessSystemMode; }
-            set
-            {
-                if (_isBusinessSystemMode != value)
-                {
-                    _isBusinessSystemMode = value;
-                    OnPropertyChanged("IsBusinessSystemMode");
-                }
-            }
-        }
+        public bool IsBusinessSystemMode { get; set; }
 
-        public bool IsImportLaunchMode
-        {
-            get { return _isImportLaunchMode; }
-            set
-            {
-                if (_isImportLaunchMode != value)
-                {
-                    _isImportLaunchMode = value;
-                    OnPropertyChanged("IsImportLaunchMode");
-                }
-            }
-        }
+        public bool IsImportLaunchMode { get; set; }
 
-        public string FileNameToImport
-        {
-            get { return _fileNameToImport; }
-            set
-            {
-                if (_fileNameToImport != value)
-                {
-                    _fileNameToImport = value;
-                    OnPropertyChanged("FileNameToImport");
-                }
-            }
-        }
+        public string FileNameToImport { get; set; }
 
         public bool IsWSIEnabled
         {

@@ -3,7 +3,5 @@ namespace BusinessSystemExternalControlsLibrary
 {
     public enum ViewTypeEnum
     {
-        PatientList,
-        PatientDetails
     }
 }

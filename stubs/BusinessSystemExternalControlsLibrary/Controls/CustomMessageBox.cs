@@ -17,14 +17,8 @@ namespace BusinessSystemExternalControlsLibrary.Controls
             return MessageBox.Show(messageBoxText, caption, button, icon);
         }
 
-        /// <summary>
-        /// Shown over the owner window; without an owner, as the form without one.
-        /// </summary>
         public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
-            if (owner == null)
-                return MessageBox.Show(messageBoxText, caption, button, icon);
-
             return MessageBox.Show(owner, messageBoxText, caption, button, icon);
         }
 

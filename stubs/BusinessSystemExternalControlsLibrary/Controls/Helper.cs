@@ -10,13 +10,9 @@ namespace BusinessSystemExternalControlsLibrary.Controls
 
         /// <summary>
         /// True when the text is one plain e-mail address (local part, "@", a domain with a dot).
-        /// An empty text is no address (false); callers skip the check for an empty optional e-mail.
         /// </summary>
         public static bool IsValidEmail(string email)
         {
-            if (string.IsNullOrWhiteSpace(email))
-                return false;
-
             string trimmed = email.Trim();
             try
             {

@@ -16,13 +16,10 @@ namespace BusinessSystemExternalControlsLibrary.Controls
         #region Methods
 
         /// <summary>
-        /// A thumbnail decoded from the image bytes; null when there are none.
+        /// A thumbnail decoded from the image bytes.
         /// </summary>
         public static ImageSource GetThumbnail(byte[] data)
         {
-            if (data == null || data.Length == 0)
-                return null;
-
             using (var stream = new MemoryStream(data))
             {
                 var image = new BitmapImage();
@@ -37,13 +34,10 @@ namespace BusinessSystemExternalControlsLibrary.Controls
         }
 
         /// <summary>
-        /// The image encoded as PNG; null when there is no image.
+        /// The image encoded as PNG.
         /// </summary>
         public static byte[] BitmapToBytes(BitmapImage image)
         {
-            if (image == null)
-                return null;
-
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(image));
             using (var stream = new MemoryStream())

@@ -11,24 +11,13 @@ namespace BusinessSystemExternalControlsLibrary.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is DateTime)
-            {
-                var date = (DateTime)value;
-                return date == DateTime.MinValue ? "" : date.ToString("d", culture ?? CultureInfo.CurrentCulture);
-            }
-
-            return value == null ? "" : value.ToString();
+            var date = (DateTime)value;
+            return date == DateTime.MinValue ? "" : date.ToString("d", culture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var text = value as string;
-            DateTime date;
-            if (!string.IsNullOrWhiteSpace(text) &&
-                DateTime.TryParse(text, culture ?? CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
-                return date;
-
-            return DateTime.MinValue;
+            throw new NotSupportedException();
         }
 
         #endregion

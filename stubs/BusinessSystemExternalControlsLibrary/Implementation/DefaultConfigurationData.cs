@@ -1,6 +1,5 @@
 // Stand-in for the host's BusinessSystemExternalControlsLibrary: the host's resource texts, as a small English table keyed "Res:key";
-// each text carries the {0}/{1} placeholders its caller formats. An unknown key is returned unchanged. Touches no WPF type.
-using System;
+// each text carries the {0}/{1} placeholders its caller formats. Touches no WPF type.
 using System.Collections.Generic;
 
 namespace BusinessSystemExternalControlsLibrary.Implementation
@@ -9,7 +8,7 @@ namespace BusinessSystemExternalControlsLibrary.Implementation
     {
         #region Fields
 
-        private static readonly Dictionary<string, string> _resources = new Dictionary<string, string>(StringComparer.Ordinal)
+        private static readonly Dictionary<string, string> _resources = new Dictionary<string, string>()
         {
             { "AdvanceSearchRes:tbAdvancedSearch", "Advanced search" },
 
@@ -38,10 +37,12 @@ namespace BusinessSystemExternalControlsLibrary.Implementation
             { "NumberingManagerRes:nmWarning", "Warning" },
 
             { "PatientDataRes:cmdFinish", "Finish" },
+            { "PatientDataRes:fieldActivePatient", "Active patient" },
             { "PatientDataRes:fieldAddress1", "Address 1" },
             { "PatientDataRes:fieldAddress2", "Address 2" },
             { "PatientDataRes:fieldAddress3", "Address 3" },
             { "PatientDataRes:fieldBirthDate", "Birth date" },
+            { "PatientDataRes:fieldCategory", "Category" },
             { "PatientDataRes:fieldCity", "City" },
             { "PatientDataRes:fieldComments", "Comments" },
             { "PatientDataRes:fieldCountry", "Country" },
@@ -87,16 +88,9 @@ namespace BusinessSystemExternalControlsLibrary.Implementation
 
         #region Methods
 
-        /// <summary>
-        /// The text for a "Res:key" name; the name itself when the table has no such key.
-        /// </summary>
         public static string GetResourceByName(string name)
         {
-            string text;
-            if (name != null && _resources.TryGetValue(name, out text))
-                return text;
-
-            return name;
+            return _resources[name];
         }
 
         #endregion

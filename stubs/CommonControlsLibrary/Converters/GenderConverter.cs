@@ -12,35 +12,20 @@ namespace CommonControlsLibrary.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int gender;
-            if (value == null || !int.TryParse(System.Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out gender))
+            switch ((short)value)
             {
-                return string.Empty;
+                case 1:
+                    return "Male";
+                case 2:
+                    return "Female";
+                default:
+                    return string.Empty;
             }
-
-            if (gender == 1)
-            {
-                return "Male";
-            }
-            if (gender == 2)
-            {
-                return "Female";
-            }
-            return string.Empty;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string text = value as string;
-            if (text == "Male")
-            {
-                return (short)1;
-            }
-            if (text == "Female")
-            {
-                return (short)2;
-            }
-            return (short)0;
+            throw new NotSupportedException();
         }
 
         #endregion

@@ -12,18 +12,12 @@ namespace CommonControlsLibrary.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int status;
-            if (value == null || !int.TryParse(System.Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out status))
-            {
-                return string.Empty;
-            }
-
-            return status == 1 ? "Active" : "Inactive";
+            return (short)value == 1 ? "Active" : "Inactive";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (value as string) == "Active" ? (short)1 : (short)2;
+            throw new NotSupportedException();
         }
 
         #endregion

@@ -16,8 +16,6 @@ namespace CommonControlsLibrary.Implementation
         private static readonly ConditionalWeakTable<BusinessAPI, Dictionary<string, List<PatientField>>> _settings =
             new ConditionalWeakTable<BusinessAPI, Dictionary<string, List<PatientField>>>();
 
-        private static readonly Dictionary<string, List<PatientField>> _settingsWithoutHost = new Dictionary<string, List<PatientField>>();
-
         #endregion
 
         #region Methods
@@ -27,17 +25,7 @@ namespace CommonControlsLibrary.Implementation
         /// </summary>
         internal static List<PatientField> Load(BusinessAPI businessApi, string setup, Func<IEnumerable<PatientField>> defaults)
         {
-            var sections = GetSections(businessApi);
-            lock (sections)
-            {
-                List<PatientField> saved;
-                if (!sections.TryGetValue(setup, out saved))
-                {
-                    saved = defaults().Select(f => f.Clone()).ToList();
-                    sections[setup] = saved;
-                }
-                return saved.Select(f => f.Clone()).ToList();
-            }
+            return Saved(businessApi, setup, defaults).Select(f => f.Clone()).ToList();
         }
 
         /// <summary>
@@ -45,11 +33,7 @@ namespace CommonControlsLibrary.Implementation
         /// </summary>
         internal static void Save(BusinessAPI businessApi, string setup, IEnumerable<PatientField> fields)
         {
-            var sections = GetSections(businessApi);
-            lock (sections)
-            {
-                sections[setup] = fields.Select(f => f.Clone()).ToList();
-            }
+            _settings.GetOrCreateValue(businessApi)[setup] = fields.Select(f => f.Clone()).ToList();
         }
 
         /// <summary>
@@ -57,45 +41,22 @@ namespace CommonControlsLibrary.Implementation
         /// </summary>
         internal static void Update(BusinessAPI businessApi, string setup, Func<IEnumerable<PatientField>> defaults, PatientField field)
         {
-            Change(businessApi, setup, defaults, saved =>
-            {
-                var savedField = saved.FirstOrDefault(f => f.ID == field.ID);
-                if (savedField == null)
-                {
-                    saved.Add(field.Clone());
-                }
-                else
-                {
-                    savedField.CopyFrom(field);
-                }
-            });
+            Saved(businessApi, setup, defaults).First(f => f.ID == field.ID).CopyFrom(field);
         }
 
         /// <summary>
-        /// Changes the saved fields of a setup in place.
+        /// The saved fields of a setup themselves; the defaults are saved first when nothing is saved yet.
         /// </summary>
-        internal static void Change(BusinessAPI businessApi, string setup, Func<IEnumerable<PatientField>> defaults, Action<List<PatientField>> change)
+        internal static List<PatientField> Saved(BusinessAPI businessApi, string setup, Func<IEnumerable<PatientField>> defaults)
         {
-            var sections = GetSections(businessApi);
-            lock (sections)
+            var sections = _settings.GetOrCreateValue(businessApi);
+            List<PatientField> saved;
+            if (!sections.TryGetValue(setup, out saved))
             {
-                List<PatientField> saved;
-                if (!sections.TryGetValue(setup, out saved))
-                {
-                    saved = defaults().Select(f => f.Clone()).ToList();
-                    sections[setup] = saved;
-                }
-                change(saved);
+                saved = defaults().ToList();
+                sections[setup] = saved;
             }
-        }
-
-        private static Dictionary<string, List<PatientField>> GetSections(BusinessAPI businessApi)
-        {
-            if (businessApi == null)
-            {
-                return _settingsWithoutHost;
-            }
-            return _settings.GetValue(businessApi, api => new Dictionary<string, List<PatientField>>());
+            return saved;
         }
 
         #endregion

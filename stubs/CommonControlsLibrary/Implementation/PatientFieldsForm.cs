@@ -1,7 +1,6 @@
 // Stand-in for the host's CommonControlsLibrary: PatientFieldsForm builds the add/edit patient form from the field
 // setup: one labelled editor per field, bound two-way to the BindablePatient (text boxes, date picker, radio buttons,
 // picture with a browse button, category check boxes with a button that opens the category setup).
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
@@ -19,7 +18,7 @@ namespace CommonControlsLibrary.Implementation
     {
         #region Methods
 
-        internal static UIElement Build(IEnumerable<PatientField> fields, BindablePatient patient, PatientFieldsSetupConfiguration config, string viewName)
+        internal static UIElement Build(IEnumerable<PatientField> fields, BindablePatient patient, PatientFieldsSetupConfiguration config)
         {
             var grid = new Grid { Margin = new Thickness(4) };
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -27,12 +26,7 @@ namespace CommonControlsLibrary.Implementation
 
             foreach (PatientField field in fields)
             {
-                FrameworkElement editor = CreateEditor(field.ID, patient, config, viewName);
-                if (editor == null)
-                {
-                    continue;
-                }
-
+                FrameworkElement editor = CreateEditor(field.ID, patient, config);
                 int row = grid.RowDefinitions.Count;
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
@@ -54,14 +48,14 @@ namespace CommonControlsLibrary.Implementation
             return grid;
         }
 
-        private static FrameworkElement CreateEditor(string id, BindablePatient patient, PatientFieldsSetupConfiguration config, string viewName)
+        private static FrameworkElement CreateEditor(string id, BindablePatient patient, PatientFieldsSetupConfiguration config)
         {
             switch (id)
             {
                 case "Gender":
-                    return CreateChoice(patient, viewName + id, "Male", "IsMale", "Female", "IsFemale");
+                    return CreateChoice(patient, "Male", "IsMale", "Female", "IsFemale");
                 case "ActivePatient":
-                    return CreateChoice(patient, viewName + id, "Active", "IsActive", "Inactive", "IsNotActive");
+                    return CreateChoice(patient, "Active", "IsActive", "Inactive", "IsNotActive");
                 case "BirthDate":
                     var datePicker = new DatePicker { HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 150 };
                     datePicker.SetBinding(DatePicker.SelectedDateProperty, CreateBinding(patient, "BirthDate"));
@@ -70,24 +64,11 @@ namespace CommonControlsLibrary.Implementation
                     return CreateImageEditor(patient, config);
                 case "Category":
                     return CreateCategoryEditor(patient, config);
-                case "CreateDate":
-                    var createDate = new TextBlock();
-                    createDate.SetBinding(TextBlock.TextProperty, new Binding("CreateDate") { Source = patient, StringFormat = "d" });
-                    return createDate;
-            }
-
-            if (typeof(BindablePatient).GetProperty(id) == null)
-            {
-                return null;
             }
 
             var textBox = new TextBox();
             textBox.SetBinding(TextBox.TextProperty, CreateBinding(patient, id));
-            if (id == "PatientNo")
-            {
-                textBox.SetBinding(TextBoxBase.IsReadOnlyProperty, new Binding("IsAutomaticNumbering") { Source = patient, Mode = BindingMode.OneWay });
-            }
-            else if (id == "Comments")
+            if (id == "Comments")
             {
                 textBox.AcceptsReturn = true;
                 textBox.TextWrapping = TextWrapping.Wrap;
@@ -101,12 +82,15 @@ namespace CommonControlsLibrary.Implementation
             return new Binding(path) { Source = patient, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged };
         }
 
-        private static FrameworkElement CreateChoice(BindablePatient patient, string groupName, string firstText, string firstPath, string secondText, string secondPath)
+        /// <summary>
+        /// Two radio buttons, each in a group of its own: BindablePatient unchecks the other one.
+        /// </summary>
+        private static FrameworkElement CreateChoice(BindablePatient patient, string firstText, string firstPath, string secondText, string secondPath)
         {
             var panel = new StackPanel { Orientation = Orientation.Horizontal };
-            var first = new RadioButton { Content = firstText, GroupName = groupName + firstPath, Margin = new Thickness(0, 0, 12, 0) };
+            var first = new RadioButton { Content = firstText, GroupName = firstPath, Margin = new Thickness(0, 0, 12, 0) };
             first.SetBinding(ToggleButton.IsCheckedProperty, CreateBinding(patient, firstPath));
-            var second = new RadioButton { Content = secondText, GroupName = groupName + secondPath };
+            var second = new RadioButton { Content = secondText, GroupName = secondPath };
             second.SetBinding(ToggleButton.IsCheckedProperty, CreateBinding(patient, secondPath));
             panel.Children.Add(first);
             panel.Children.Add(second);
@@ -121,10 +105,7 @@ namespace CommonControlsLibrary.Implementation
             image.SetBinding(Image.SourceProperty, new Binding("Image") { Source = patient, Mode = BindingMode.OneWay });
 
             var browse = new Button { Content = "Browse...", VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(8, 0, 0, 0), MinWidth = 70 };
-            if (config.ObjButtonBackground != null)
-            {
-                browse.SetBinding(Control.BackgroundProperty, new Binding("ImageBackgroundColor") { Source = config.ObjButtonBackground, Mode = BindingMode.OneWay });
-            }
+            browse.SetBinding(Control.BackgroundProperty, new Binding("ImageBackgroundColor") { Source = config.ObjButtonBackground, Mode = BindingMode.OneWay });
             browse.Click += (sender, e) => BrowseImage(patient, config);
 
             panel.Children.Add(image);
@@ -152,10 +133,7 @@ namespace CommonControlsLibrary.Implementation
 
             config.ImageToSave = new Image { Source = picture };
             config.IsImageChanged = true;
-            if (config.ObjButtonBackground != null)
-            {
-                config.ObjButtonBackground.ImageBackgroundColor = null;
-            }
+            config.ObjButtonBackground.ImageBackgroundColor = null;
             patient.Image = ImageUtility.GetThumbnail(data);
         }
 

@@ -2,7 +2,6 @@
 // patient form (which fields the form shows, in the normal or only in the advanced view, which are required),
 // saved with the host; it builds the form (PatientFieldsForm) and keeps the state the form shares with its view model
 // (image to save, image button background).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -27,10 +26,7 @@ namespace CommonControlsLibrary.Implementation
 
         internal const string Setup = "PatientForm";
 
-        private readonly BusinessAPI _businessApi;
-        private readonly BindableUserRights _userRights;
         private readonly List<PatientField> _patientFields;
-        private Image _imageToSave;
 
         #endregion
 
@@ -38,9 +34,7 @@ namespace CommonControlsLibrary.Implementation
 
         public PatientFieldsSetupConfiguration(BusinessAPI businessApi, byte[] configData, BindableUserRights userRights)
         {
-            _businessApi = businessApi;
-            _userRights = userRights;
-            _patientFields = PatientFieldStore.Load(_businessApi, Setup, GetDefaultFields);
+            _patientFields = PatientFieldStore.Load(businessApi, Setup, GetDefaultFields);
         }
 
         #endregion
@@ -56,20 +50,9 @@ namespace CommonControlsLibrary.Implementation
         public bool IsImageChanged { get; set; }
 
         /// <summary>
-        /// The image the user picked in the form; setting a new one marks the image as changed.
+        /// The image the user picked in the form.
         /// </summary>
-        public Image ImageToSave
-        {
-            get { return _imageToSave; }
-            set
-            {
-                if (_imageToSave != value)
-                {
-                    _imageToSave = value;
-                    IsImageChanged = true;
-                }
-            }
-        }
+        public Image ImageToSave { get; set; }
 
         #endregion
 
@@ -85,7 +68,7 @@ namespace CommonControlsLibrary.Implementation
         /// </summary>
         public UIElement GetNormalViewFieldsUI(BindablePatient patient)
         {
-            return PatientFieldsForm.Build(_patientFields.Where(f => f.IsActive && f.IsVisble).OrderBy(f => f.Index), patient, this, "Normal");
+            return PatientFieldsForm.Build(_patientFields.Where(f => f.IsActive && f.IsVisble).OrderBy(f => f.Index), patient, this);
         }
 
         /// <summary>
@@ -93,16 +76,12 @@ namespace CommonControlsLibrary.Implementation
         /// </summary>
         public UIElement GetAdvancedViewFieldsUI(BindablePatient patient)
         {
-            return PatientFieldsForm.Build(_patientFields.Where(f => f.IsActive && !f.IsVisble).OrderBy(f => f.Index), patient, this, "Advanced");
+            return PatientFieldsForm.Build(_patientFields.Where(f => f.IsActive && !f.IsVisble).OrderBy(f => f.Index), patient, this);
         }
 
         internal void InvokeCategoryFieldsChanged()
         {
-            CategoryFieldsChanged handler = CategoryFieldsChangedEvent;
-            if (handler != null)
-            {
-                handler(this);
-            }
+            CategoryFieldsChangedEvent(this);
         }
 
         /// <summary>

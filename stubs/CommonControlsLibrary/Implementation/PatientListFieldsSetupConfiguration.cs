@@ -56,35 +56,18 @@ namespace CommonControlsLibrary.Implementation
 
         public void ClearSortValues()
         {
-            foreach (PatientField field in _patientFields)
+            foreach (PatientField field in _patientFields.Concat(PatientFieldStore.Saved(_businessApi, Setup, GetDefaultFields)))
             {
                 field.IsSorted = false;
                 field.SortValue = string.Empty;
             }
-
-            PatientFieldStore.Change(_businessApi, Setup, GetDefaultFields, saved =>
-            {
-                foreach (PatientField field in saved)
-                {
-                    field.IsSorted = false;
-                    field.SortValue = string.Empty;
-                }
-            });
         }
 
+        /// <summary>
+        /// Saves one of this configuration's fields.
+        /// </summary>
         public void UpdateField(PatientField field)
         {
-            if (field == null)
-            {
-                return;
-            }
-
-            var own = _patientFields.FirstOrDefault(f => f.ID == field.ID);
-            if (own != null && own != field)
-            {
-                own.CopyFrom(field);
-            }
-
             PatientFieldStore.Update(_businessApi, Setup, GetDefaultFields, field);
         }
 

@@ -11,18 +11,8 @@ namespace CommonControlsLibrary.Model
     {
         #region Fields
 
-        private static readonly string[] _trackedProperties =
-        {
-            "PatientGUID", "PatientID", "PatientNo", "CreateDate", "CreatedBy", "IsActive", "IsNotActive", "FirstName",
-            "LastName", "MiddleName", "IsMale", "IsFemale", "BirthDate", "Salutation", "Title", "Address1", "Address2",
-            "Address3", "Province", "ZipCode", "City", "Country", "HomeTelephone", "WorkTelephone", "MobileTelephone",
-            "EMail", "SSNumber", "Physician", "Referral", "Insurance1", "Insurance2", "Comments", "Other1", "Other2",
-            "Image", "Category"
-        };
-
         private readonly HashSet<string> _changedProperties = new HashSet<string>();
 
-        private bool _isAutomaticNumbering;
         private Guid _patientGUID;
         private int _patientID;
         private string _patientNo;
@@ -64,18 +54,7 @@ namespace CommonControlsLibrary.Model
 
         #region Properties
 
-        public bool IsAutomaticNumbering
-        {
-            get { return _isAutomaticNumbering; }
-            set
-            {
-                if (_isAutomaticNumbering != value)
-                {
-                    _isAutomaticNumbering = value;
-                    OnPropertyChanged("IsAutomaticNumbering");
-                }
-            }
-        }
+        public bool IsAutomaticNumbering { get; set; }
 
         public Guid PatientGUID { get { return _patientGUID; } set { SetValue(ref _patientGUID, value, "PatientGUID"); } }
 
@@ -141,17 +120,7 @@ namespace CommonControlsLibrary.Model
             }
         }
 
-        public DateTime? BirthDate
-        {
-            get { return _birthDate; }
-            set
-            {
-                if (SetValue(ref _birthDate, value, "BirthDate"))
-                {
-                    OnPropertyChanged("BirthDateDateTime");
-                }
-            }
-        }
+        public DateTime? BirthDate { get { return _birthDate; } set { SetValue(ref _birthDate, value, "BirthDate"); } }
 
         public DateTime BirthDateDateTime
         {
@@ -247,15 +216,11 @@ namespace CommonControlsLibrary.Model
         #region Methods
 
         /// <summary>
-        /// Marks every property as changed (true) or unchanged (false); later changes set the flags again.
+        /// Marks every property as unchanged; later changes set the flags again.
         /// </summary>
         public void SetChangedProperties(bool changed)
         {
             _changedProperties.Clear();
-            if (changed)
-            {
-                _changedProperties.UnionWith(_trackedProperties);
-            }
         }
 
         private bool IsChanged(string propertyName)

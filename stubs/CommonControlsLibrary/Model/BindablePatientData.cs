@@ -19,11 +19,6 @@ namespace CommonControlsLibrary.Model
 
         public BindablePatientData(Noah4WSIPatientActions wsiPatient)
         {
-            if (wsiPatient == null)
-            {
-                throw new ArgumentNullException("wsiPatient");
-            }
-
             _wsiPatient = wsiPatient;
             PatientDescription = Describe(wsiPatient.Patient);
         }
@@ -60,11 +55,6 @@ namespace CommonControlsLibrary.Model
 
         private static string Describe(Noah4Patient patient)
         {
-            if (patient == null)
-            {
-                return string.Empty;
-            }
-
             var sb = new StringBuilder();
             sb.Append(Join(" ", patient.FirstName, patient.MiddleName, patient.LastName));
 

@@ -10,8 +10,6 @@ namespace CommonControlsLibrary.Model
     {
         #region Fields
 
-        private int _id;
-        private int _patientID;
         private DateTime _createDate;
         private List<BindableActionData> _actions;
 
@@ -19,31 +17,9 @@ namespace CommonControlsLibrary.Model
 
         #region Properties
 
-        public int ID
-        {
-            get { return _id; }
-            set
-            {
-                if (_id != value)
-                {
-                    _id = value;
-                    OnPropertyChanged("ID");
-                }
-            }
-        }
+        public int ID { get; set; }
 
-        public int PatientID
-        {
-            get { return _patientID; }
-            set
-            {
-                if (_patientID != value)
-                {
-                    _patientID = value;
-                    OnPropertyChanged("PatientID");
-                }
-            }
-        }
+        public int PatientID { get; set; }
 
         public DateTime CreateDate
         {

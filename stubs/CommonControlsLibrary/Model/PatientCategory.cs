@@ -9,29 +9,16 @@ namespace CommonControlsLibrary.Model
     {
         #region Fields
 
-        private int _id;
         private string _name;
         private string _color;
         private string _textColor;
-        private int _order;
         private bool _isSelected;
 
         #endregion
 
         #region Properties
 
-        public int ID
-        {
-            get { return _id; }
-            set
-            {
-                if (_id != value)
-                {
-                    _id = value;
-                    OnPropertyChanged("ID");
-                }
-            }
-        }
+        public int ID { get; set; }
 
         public string Name
         {
@@ -72,18 +59,7 @@ namespace CommonControlsLibrary.Model
             }
         }
 
-        public int Order
-        {
-            get { return _order; }
-            set
-            {
-                if (_order != value)
-                {
-                    _order = value;
-                    OnPropertyChanged("Order");
-                }
-            }
-        }
+        public int Order { get; set; }
 
         public bool IsSelected
         {
@@ -103,22 +79,11 @@ namespace CommonControlsLibrary.Model
         #region Methods
 
         /// <summary>
-        /// Black text on a light colour, white text on a dark one; accepts "#RRGGBB" and "#AARRGGBB".
+        /// Black text on a light colour "#RRGGBB", white text on a dark one.
         /// </summary>
         public static string GetTextColor(string color)
         {
-            string hex = (color ?? string.Empty).Trim().TrimStart('#');
-            if (hex.Length == 8)
-            {
-                hex = hex.Substring(2);
-            }
-
-            int rgb;
-            if (hex.Length != 6 || !int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgb))
-            {
-                return "#000000";
-            }
-
+            int rgb = int.Parse(color.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             int red = (rgb >> 16) & 0xFF;
             int green = (rgb >> 8) & 0xFF;
             int blue = rgb & 0xFF;

@@ -1,7 +1,5 @@
 // Stand-in for the host's CommonControlsLibrary: PatientField describes one patient field (a column of the
 // patient list or a field of the add/edit form): whether it is active, visible, required, where it stands and how it is sorted.
-using System;
-using System.Text.RegularExpressions;
 using BusinessSystemExternalControlsLibrary;
 using BusinessSystemExternalControlsLibrary.Implementation;
 
@@ -11,14 +9,9 @@ namespace CommonControlsLibrary.Model
     {
         #region Fields
 
-        private string _id;
-        private string _translatedName;
         private bool _isVisble;
         private bool _isActive;
         private bool _isRequired;
-        private int _index;
-        private bool _isSorted;
-        private string _sortValue = string.Empty;
 
         #endregion
 
@@ -30,8 +23,8 @@ namespace CommonControlsLibrary.Model
 
         public PatientField(string id, int index, bool isActive, bool isVisble, bool isRequired)
         {
-            _id = id;
-            _index = index;
+            ID = id;
+            Index = index;
             _isActive = isActive;
             _isVisble = isVisble;
             _isRequired = isRequired;
@@ -44,31 +37,11 @@ namespace CommonControlsLibrary.Model
         /// <summary>
         /// The name of the field: a property name of Patient and BindablePatient (e.g. "FirstName").
         /// </summary>
-        public string ID
-        {
-            get { return _id; }
-            set
-            {
-                if (_id != value)
-                {
-                    _id = value;
-                    _translatedName = null;
-                    OnPropertyChanged("ID");
-                    OnPropertyChanged("TranslatedName");
-                }
-            }
-        }
+        public string ID { get; set; }
 
         public string TranslatedName
         {
-            get
-            {
-                if (_translatedName == null)
-                {
-                    _translatedName = Translate(_id);
-                }
-                return _translatedName;
-            }
+            get { return DefaultConfigurationData.GetResourceByName("PatientDataRes:field" + ID); }
         }
 
         public bool IsVisble
@@ -110,47 +83,14 @@ namespace CommonControlsLibrary.Model
             }
         }
 
-        public int Index
-        {
-            get { return _index; }
-            set
-            {
-                if (_index != value)
-                {
-                    _index = value;
-                    OnPropertyChanged("Index");
-                }
-            }
-        }
+        public int Index { get; set; }
 
-        public bool IsSorted
-        {
-            get { return _isSorted; }
-            set
-            {
-                if (_isSorted != value)
-                {
-                    _isSorted = value;
-                    OnPropertyChanged("IsSorted");
-                }
-            }
-        }
+        public bool IsSorted { get; set; }
 
         /// <summary>
         /// "asc", "desc" or "" (not sorted).
         /// </summary>
-        public string SortValue
-        {
-            get { return _sortValue; }
-            set
-            {
-                if (_sortValue != value)
-                {
-                    _sortValue = value;
-                    OnPropertyChanged("SortValue");
-                }
-            }
-        }
+        public string SortValue { get; set; }
 
         #endregion
 
@@ -172,27 +112,6 @@ namespace CommonControlsLibrary.Model
             Index = other.Index;
             IsSorted = other.IsSorted;
             SortValue = other.SortValue;
-        }
-
-        private static string Translate(string id)
-        {
-            if (string.IsNullOrEmpty(id))
-            {
-                return string.Empty;
-            }
-
-            string key = "PatientDataRes:field" + id;
-            string text = null;
-            try
-            {
-                text = DefaultConfigurationData.GetResourceByName(key);
-            }
-            catch (Exception ex)
-            {
-                log.Debug("CommonControlsLibrary.Model.PatientField.Translate() " + ex.Message);
-            }
-
-            return string.IsNullOrEmpty(text) || text == key ? Regex.Replace(id, "(?<=[a-z])[A-Z]", m => " " + m.Value.ToLowerInvariant()) : text;
         }
 
         #endregion

@@ -204,23 +204,16 @@ namespace CommonControlsLibrary.ViewModel
                 new PatientManager(_businessApi).GetAllNoah4Patients(out patients, null);
 
                 var ids = new List<int>();
-                if (patients != null)
+                foreach (Noah4Patient patient in patients)
                 {
-                    foreach (Noah4Patient patient in patients)
+                    if (Matches(patient))
                     {
-                        if (Matches(patient))
-                        {
-                            ids.Add(patient.ID);
-                        }
+                        ids.Add(patient.ID);
                     }
                 }
 
                 InvokeAdvancedSearch(ids);
-
-                if (CloseSearchCommand != null && CloseSearchCommand.CanExecute(obj))
-                {
-                    CloseSearchCommand.Execute(obj);
-                }
+                CloseSearchCommand.Execute(obj);
             }
             catch (Exception ex)
             {
@@ -244,11 +237,7 @@ namespace CommonControlsLibrary.ViewModel
 
         private void InvokeAdvancedSearch(List<int> patientIDs)
         {
-            var handler = AdvancedSearch;
-            if (handler != null)
-            {
-                handler(this, new PatientManagerEventArgs(patientIDs));
-            }
+            AdvancedSearch(this, new PatientManagerEventArgs(patientIDs));
         }
 
         private bool HasCriteria()

@@ -18,7 +18,6 @@ namespace CommonControlsLibrary.ViewModel
         #region Fields
 
         private readonly BusinessAPI _businessApi;
-        private readonly BindableUserRights _userRights;
         private readonly ObservableCollection<PatientField> _patientFields;
         private string _message;
         private ICommand _okCommand;
@@ -28,16 +27,9 @@ namespace CommonControlsLibrary.ViewModel
 
         #region Constructors
 
-        /// <summary>
-        /// mode: the page to open (0 = fields, 2 = categories); isCategorySetup: opened to set up the categories.
-        /// </summary>
         public PatientFieldsSetupControlViewModel(BusinessAPI businessApi, byte[] configData, int mode, bool isCategorySetup, BindableUserRights userRights)
         {
             _businessApi = businessApi;
-            _userRights = userRights;
-            Mode = mode;
-            IsCategorySetup = isCategorySetup;
-
             _patientFields = new ObservableCollection<PatientField>(
                 PatientFieldStore.Load(_businessApi, PatientFieldsSetupConfiguration.Setup, PatientFieldsSetupConfiguration.GetDefaultFields));
         }
@@ -45,18 +37,6 @@ namespace CommonControlsLibrary.ViewModel
         #endregion
 
         #region Properties
-
-        public int Mode { get; private set; }
-
-        /// <summary>
-        /// Whether the user's rights allow changing the setup of the client demographic data.
-        /// </summary>
-        public bool CanEdit
-        {
-            get { return _userRights == null || _userRights.SetupClientDemographicData == Visibility.Visible; }
-        }
-
-        public bool IsCategorySetup { get; private set; }
 
         public ObservableCollection<PatientField> PatientFields
         {
@@ -113,7 +93,7 @@ namespace CommonControlsLibrary.ViewModel
             {
                 if (SaveFields())
                 {
-                    CloseWindow(obj, true);
+                    ((Window)obj).DialogResult = true;
                 }
             }
             catch (Exception ex)
@@ -125,16 +105,11 @@ namespace CommonControlsLibrary.ViewModel
 
         private void OnCancelCommand(object obj)
         {
-            CloseWindow(obj, false);
+            ((Window)obj).DialogResult = false;
         }
 
         private bool SaveFields()
         {
-            if (!CanEdit)
-            {
-                return true;
-            }
-
             foreach (PatientField field in _patientFields.Where(f => f.IsRequired || f.IsVisble))
             {
                 field.IsActive = true;
@@ -149,15 +124,6 @@ namespace CommonControlsLibrary.ViewModel
             Message = string.Empty;
             PatientFieldStore.Save(_businessApi, PatientFieldsSetupConfiguration.Setup, _patientFields);
             return true;
-        }
-
-        private static void CloseWindow(object obj, bool result)
-        {
-            var window = obj as Window;
-            if (window != null)
-            {
-                window.DialogResult = result;
-            }
         }
 
         #endregion

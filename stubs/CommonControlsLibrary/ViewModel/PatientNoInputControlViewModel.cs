@@ -27,11 +27,6 @@ namespace CommonControlsLibrary.ViewModel
 
         public PatientNoInputControlViewModel(BusinessAPI businessApi, Noah4Patient patient)
         {
-            if (patient == null)
-            {
-                throw new ArgumentNullException("patient");
-            }
-
             _businessApi = businessApi;
             _patient = patient;
             _patientNo = patient.PatientNo;
@@ -107,9 +102,9 @@ namespace CommonControlsLibrary.ViewModel
         {
             try
             {
-                if (ApplyPatientNo() && obj != null)
+                if (ApplyPatientNo())
                 {
-                    CloseWindow(obj, true);
+                    ((Window)obj).DialogResult = true;
                 }
             }
             catch (Exception ex)
@@ -121,10 +116,7 @@ namespace CommonControlsLibrary.ViewModel
 
         private void OnCancelCommand(object obj)
         {
-            if (obj != null)
-            {
-                CloseWindow(obj, false);
-            }
+            ((Window)obj).DialogResult = false;
         }
 
         private bool ApplyPatientNo()
@@ -151,29 +143,14 @@ namespace CommonControlsLibrary.ViewModel
 
         private int ReadPatientIdByPatientNo(string patientNo)
         {
-            if (_businessApi == null)
-            {
-                throw new ApplicationException("BusinessAPI object not set in PatientNoInputControlViewModel");
-            }
-
             object data = new Noah4SystemCommand
             {
                 Command = Noah4SystemCommandEnum.SYS_READ_PATIENTID_BY_PATNO,
-                Data = patientNo,
-                SkipSendEvent = true
+                Data = patientNo
             };
             _businessApi.HandleNoahDataWrapper(ref data);
 
-            return data is int ? (int)data : 0;
-        }
-
-        private static void CloseWindow(object obj, bool result)
-        {
-            var window = obj as Window;
-            if (window != null)
-            {
-                window.DialogResult = result;
-            }
+            return (int)data;
         }
 
         #endregion

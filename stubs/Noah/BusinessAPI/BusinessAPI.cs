@@ -3,8 +3,6 @@
 // user, its settings, modules and manufacturers, patient locks and the notifications sent to the other modules.
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using log4net;
 using NoahSystemCS_SharedLib;
 
 namespace Himsa.Noah.BusinessAPI
@@ -12,8 +10,6 @@ namespace Himsa.Noah.BusinessAPI
     public class BusinessAPI
     {
         #region Fields
-
-        private static readonly ILog _log = LogManager.GetLogger(typeof(BusinessAPI));
 
         private readonly NoahDatabase _database = new NoahDatabase();
 
@@ -87,11 +83,11 @@ namespace Himsa.Noah.BusinessAPI
         }
 
         /// <summary>
-        /// Puts a patient sent by a back-end system in the web-service-import queue; returns its new WsiID.
+        /// Puts a patient sent by a back-end system in the web-service-import queue.
         /// </summary>
-        public int AddWSIPatient(Noah4WSIPatientActions wsiPatient)
+        public void AddWSIPatient(Noah4WSIPatientActions wsiPatient)
         {
-            return _database.AddWsiEntry(wsiPatient);
+            _database.AddWsiEntry(wsiPatient);
         }
 
         #endregion
@@ -103,9 +99,7 @@ namespace Himsa.Noah.BusinessAPI
         /// </summary>
         public void HandleNoahDataWrapper(ref object data)
         {
-            var command = data as Noah4SystemCommand;
-            if (command == null)
-                throw new ArgumentException("A Noah4SystemCommand is expected", "data");
+            var command = (Noah4SystemCommand)data;
 
             bool isWrite;
             data = Execute(command, out isWrite);
@@ -120,7 +114,7 @@ namespace Himsa.Noah.BusinessAPI
         /// </summary>
         public bool LockPatientIDForDelete(int patientId, out int lockedByUserId)
         {
-            return _database.TryLockPatient(patientId, CurrentUserId(), out lockedByUserId);
+            return _database.TryLockPatient(patientId, CurrentUser.UserID, out lockedByUserId);
         }
 
         public void UnlockPatientID(int patientId)
@@ -130,10 +124,6 @@ namespace Himsa.Noah.BusinessAPI
 
         public void SendNotification(Noah4Notification notification)
         {
-            if (notification == null)
-                return;
-
-            _log.DebugFormat("BusinessAPI.SendNotification {0}", notification.NotificationType);
             var handler = NotificationSent;
             if (handler != null)
                 handler(notification);
@@ -142,11 +132,6 @@ namespace Himsa.Noah.BusinessAPI
         #endregion
 
         #region Private Methods
-
-        private int CurrentUserId()
-        {
-            return CurrentUser == null ? 0 : CurrentUser.UserID;
-        }
 
         private object Execute(Noah4SystemCommand command, out bool isWrite)
         {
@@ -173,7 +158,8 @@ namespace Himsa.Noah.BusinessAPI
                 case Noah4SystemCommandEnum.PUT_CATEGORY_FOR_PATIENT:
                     isWrite = true;
                     var newReference = (Noah4CategoryReference)data;
-                    return _database.AddCategoryReference(newReference.PatientId, newReference.CategoryId);
+                    _database.AddCategoryReference(newReference.PatientId, newReference.CategoryId);
+                    return null;
 
                 case Noah4SystemCommandEnum.SELECTSessionByPatientID:
                 case Noah4SystemCommandEnum.SYS_READ_SESSIONS_BY_PATID:
@@ -207,7 +193,8 @@ namespace Himsa.Noah.BusinessAPI
                 case Noah4SystemCommandEnum.UPDATEPatientIdEntryA4WithBackEndSystemPatientIdEntryB:
                     isWrite = true;
                     var link = (Noah4UpdatePatientIdBackEndSystemPatientId)data;
-                    return _database.SetBackEndSystemPatientId(link.PatientID, link.BackEndSystemPatientID);
+                    _database.SetBackEndSystemPatientId(link.PatientID, link.BackEndSystemPatientID);
+                    return null;
 
                 case Noah4SystemCommandEnum.UPDATENoahIdWithWSI:
                     isWrite = true;

@@ -1,5 +1,5 @@
 // Stand-in for the Noah host's database: one in-memory store of patients, sessions, actions, categories and their
-// references, comments, patient data (pictures), users, the web-service-import (WSI) queue and patient locks.
+// references, comments, pictures, users, the web-service-import (WSI) queue and patient locks.
 // BusinessAPI.HandleNoahDataWrapper, PatientManagerServer.PatientManager, UserManager and the import/export classes
 // all read and write it; every method is thread-safe, takes copies in and hands copies out.
 using System;
@@ -22,8 +22,8 @@ namespace Himsa.Noah.BusinessAPI
         private readonly Dictionary<int, Noah4Action> _actions = new Dictionary<int, Noah4Action>();
         private readonly List<Noah4Category> _categories = new List<Noah4Category>();
         private readonly List<Noah4CategoryReference> _categoryReferences = new List<Noah4CategoryReference>();
-        private readonly Dictionary<Tuple<int, int>, byte[]> _comments = new Dictionary<Tuple<int, int>, byte[]>();
-        private readonly Dictionary<Tuple<int, PatientDataTypesEnum>, byte[]> _patientData = new Dictionary<Tuple<int, PatientDataTypesEnum>, byte[]>();
+        private readonly Dictionary<int, byte[]> _comments = new Dictionary<int, byte[]>();
+        private readonly Dictionary<int, byte[]> _pictures = new Dictionary<int, byte[]>();
         private readonly List<User> _users = new List<User>();
         private readonly List<Noah4WSIPatientActions> _wsiQueue = new List<Noah4WSIPatientActions>();
         private readonly Dictionary<int, int> _locks = new Dictionary<int, int>();
@@ -31,7 +31,6 @@ namespace Himsa.Noah.BusinessAPI
         private int _lastPatientId;
         private int _lastSessionId;
         private int _lastActionId;
-        private int _lastCategoryId;
         private int _lastUserId;
         private int _lastWsiId;
         private int _lastCommentNo;
@@ -66,23 +65,17 @@ namespace Himsa.Noah.BusinessAPI
 
         /// <summary>
         /// Inserts the patient when its ID is 0 or unknown (new ID; new GUID and CreateDate now when not given), otherwise
-        /// overwrites the stored one (keeping its GUID and CreateDate when the given ones are empty). Returns the ID.
+        /// overwrites the stored one (keeping its CreateDate when the given one is empty). Returns the ID.
         /// </summary>
         public int SavePatient(Noah4Patient patient)
         {
-            if (patient == null)
-                throw new ArgumentNullException("patient");
-
             lock (_sync)
             {
                 Noah4Patient stored;
-                if (patient.ID > 0 && _patients.TryGetValue(patient.ID, out stored))
+                if (_patients.TryGetValue(patient.ID, out stored))
                 {
-                    Guid guid = stored.PatientGUID;
                     DateTime createDate = stored.CreateDate;
                     stored.CopyFrom(patient);
-                    if (stored.PatientGUID == Guid.Empty)
-                        stored.PatientGUID = guid;
                     if (stored.CreateDate == DateTime.MinValue)
                         stored.CreateDate = createDate;
                 }
@@ -103,15 +96,13 @@ namespace Himsa.Noah.BusinessAPI
         }
 
         /// <summary>
-        /// Deletes the patient with its sessions, actions, comments, patient data and category references.
+        /// Deletes the patient with its sessions, actions, comments, picture and category references.
         /// </summary>
-        public bool DeletePatient(int patientId)
+        public void DeletePatient(int patientId)
         {
             lock (_sync)
             {
-                if (!_patients.Remove(patientId))
-                    return false;
-
+                _patients.Remove(patientId);
                 _patientChanges.Remove(patientId);
                 foreach (int sessionId in _sessions.Values.Where(s => s.PatientID == patientId).Select(s => s.ID).ToList())
                 {
@@ -119,12 +110,9 @@ namespace Himsa.Noah.BusinessAPI
                     foreach (int actionId in _actions.Values.Where(a => a.SessionID == sessionId).Select(a => a.ID).ToList())
                         _actions.Remove(actionId);
                 }
-                foreach (var key in _comments.Keys.Where(k => k.Item1 == patientId).ToList())
-                    _comments.Remove(key);
-                foreach (var key in _patientData.Keys.Where(k => k.Item1 == patientId).ToList())
-                    _patientData.Remove(key);
+                _comments.Remove(patientId);
+                _pictures.Remove(patientId);
                 _categoryReferences.RemoveAll(r => r.PatientId == patientId);
-                return true;
             }
         }
 
@@ -168,17 +156,12 @@ namespace Himsa.Noah.BusinessAPI
             }
         }
 
-        public bool SetBackEndSystemPatientId(int patientId, string backEndSystemPatientId)
+        public void SetBackEndSystemPatientId(int patientId, string backEndSystemPatientId)
         {
             lock (_sync)
             {
-                Noah4Patient stored;
-                if (!_patients.TryGetValue(patientId, out stored))
-                    return false;
-
-                stored.BackEndSystemPatientId = backEndSystemPatientId ?? string.Empty;
+                _patients[patientId].BackEndSystemPatientId = backEndSystemPatientId;
                 _patientChanges[patientId] = ++_changeCounter;
-                return true;
             }
         }
 
@@ -199,24 +182,17 @@ namespace Himsa.Noah.BusinessAPI
         }
 
         /// <summary>
-        /// Inserts (ID 0 or unknown) or updates a session of an existing patient; returns the stored session.
+        /// Inserts a session of a patient under a new ID; returns the stored session.
         /// </summary>
         public Noah4Session SaveSession(Noah4Session session)
         {
-            if (session == null)
-                throw new ArgumentNullException("session");
-
             lock (_sync)
             {
-                if (!_patients.ContainsKey(session.PatientID))
-                    throw new ArgumentException("No patient with ID " + session.PatientID);
-
                 var stored = session.Copy();
                 if (stored.CreateDate == DateTime.MinValue)
                     stored.CreateDate = DateTime.Now;
-                if (stored.ID <= 0 || !_sessions.ContainsKey(stored.ID))
-                    stored.ID = ++_lastSessionId;
-                _sessions[stored.ID] = stored;
+                stored.ID = ++_lastSessionId;
+                _sessions.Add(stored.ID, stored);
                 _patientChanges[stored.PatientID] = ++_changeCounter;
                 return stored.Copy();
             }
@@ -234,93 +210,68 @@ namespace Himsa.Noah.BusinessAPI
         }
 
         /// <summary>
-        /// Inserts (ID 0 or unknown) or updates an action of an existing session; returns the stored action.
+        /// Inserts an action of a session under a new ID; returns the stored action.
         /// </summary>
         public Noah4Action SaveAction(Noah4Action action)
         {
-            if (action == null)
-                throw new ArgumentNullException("action");
-
             lock (_sync)
             {
-                Noah4Session session;
-                if (!_sessions.TryGetValue(action.SessionID, out session))
-                    throw new ArgumentException("No session with ID " + action.SessionID);
-
                 var stored = action.Copy();
                 if (stored.CreateDate == DateTime.MinValue)
                     stored.CreateDate = DateTime.Now;
-                if (stored.ID <= 0 || !_actions.ContainsKey(stored.ID))
-                    stored.ID = ++_lastActionId;
-                _actions[stored.ID] = stored;
-                _patientChanges[session.PatientID] = ++_changeCounter;
+                stored.ID = ++_lastActionId;
+                _actions.Add(stored.ID, stored);
+                _patientChanges[_sessions[stored.SessionID].PatientID] = ++_changeCounter;
                 return stored.Copy();
             }
         }
 
         #endregion
 
-        #region Comments and Patient Data
+        #region Comments and Pictures
 
         /// <summary>
-        /// The patient's comment of this type as stored, or null.
+        /// The patient's comment as stored, or null.
         /// </summary>
-        public byte[] GetComment(int patientId, int commentType)
+        public byte[] GetComment(int patientId)
         {
             lock (_sync)
             {
                 byte[] data;
-                return _comments.TryGetValue(Tuple.Create(patientId, commentType), out data) ? (byte[])data.Clone() : null;
+                return _comments.TryGetValue(patientId, out data) ? (byte[])data.Clone() : null;
             }
         }
 
         /// <summary>
-        /// Stores (null or empty: removes) the patient's comment of this type; returns the number of this save.
+        /// Stores the patient's comment; returns the number of this save.
         /// </summary>
-        public int SaveComment(int patientId, int commentType, byte[] data)
+        public int SaveComment(int patientId, byte[] data)
         {
             lock (_sync)
             {
-                if (!_patients.ContainsKey(patientId))
-                    throw new ArgumentException("No patient with ID " + patientId);
-
-                var key = Tuple.Create(patientId, commentType);
-                if (data == null || data.Length == 0)
-                    _comments.Remove(key);
-                else
-                    _comments[key] = (byte[])data.Clone();
+                _comments[patientId] = (byte[])data.Clone();
                 _patientChanges[patientId] = ++_changeCounter;
                 return ++_lastCommentNo;
             }
         }
 
         /// <summary>
-        /// The patient's data of this type (e.g. the picture) as stored, or null.
+        /// The patient's picture as stored, or null.
         /// </summary>
-        public byte[] GetPatientData(int patientId, PatientDataTypesEnum dataType)
+        public byte[] GetPicture(int patientId)
         {
             lock (_sync)
             {
                 byte[] data;
-                return _patientData.TryGetValue(Tuple.Create(patientId, dataType), out data) ? (byte[])data.Clone() : null;
+                return _pictures.TryGetValue(patientId, out data) ? (byte[])data.Clone() : null;
             }
         }
 
-        /// <summary>
-        /// Stores (null or empty: removes) the patient's data of this type.
-        /// </summary>
-        public void SavePatientData(int patientId, PatientDataTypesEnum dataType, byte[] data)
+        public void SavePicture(int patientId, byte[] data)
         {
             lock (_sync)
             {
-                if (!_patients.ContainsKey(patientId))
-                    throw new ArgumentException("No patient with ID " + patientId);
-
-                var key = Tuple.Create(patientId, dataType);
-                if (data == null || data.Length == 0)
-                    _patientData.Remove(key);
-                else
-                    _patientData[key] = (byte[])data.Clone();
+                _pictures[patientId] = (byte[])data.Clone();
                 _patientChanges[patientId] = ++_changeCounter;
             }
         }
@@ -340,18 +291,12 @@ namespace Himsa.Noah.BusinessAPI
             }
         }
 
-        /// <summary>
-        /// Defines a category; returns it with its new id.
-        /// </summary>
         public Noah4Category AddCategory(Noah4Category category)
         {
-            if (category == null)
-                throw new ArgumentNullException("category");
-
             lock (_sync)
             {
                 var stored = category.Copy();
-                stored.id = ++_lastCategoryId;
+                stored.id = _categories.Count + 1;
                 _categories.Add(stored);
                 return stored.Copy();
             }
@@ -366,19 +311,11 @@ namespace Himsa.Noah.BusinessAPI
             }
         }
 
-        /// <summary>
-        /// Puts the patient in the category (once); false when the patient or the category is unknown.
-        /// </summary>
-        public bool AddCategoryReference(int patientId, int categoryId)
+        public void AddCategoryReference(int patientId, int categoryId)
         {
             lock (_sync)
             {
-                if (!_patients.ContainsKey(patientId) || !_categories.Any(c => c.id == categoryId))
-                    return false;
-
-                if (!_categoryReferences.Any(r => r.PatientId == patientId && r.CategoryId == categoryId))
-                    _categoryReferences.Add(new Noah4CategoryReference() { PatientId = patientId, CategoryId = categoryId });
-                return true;
+                _categoryReferences.Add(new Noah4CategoryReference() { PatientId = patientId, CategoryId = categoryId });
             }
         }
 
@@ -399,9 +336,6 @@ namespace Himsa.Noah.BusinessAPI
         /// </summary>
         public User AddUser(User user)
         {
-            if (user == null)
-                throw new ArgumentNullException("user");
-
             lock (_sync)
             {
                 var stored = user.Copy();
@@ -415,8 +349,7 @@ namespace Himsa.Noah.BusinessAPI
         {
             lock (_sync)
             {
-                var user = _users.FirstOrDefault(u => u.UserID == userId);
-                return user == null ? null : user.Copy();
+                return _users.First(u => u.UserID == userId).Copy();
             }
         }
 
@@ -433,12 +366,9 @@ namespace Himsa.Noah.BusinessAPI
         /// </summary>
         public int FindUserIdByInitials(string initials)
         {
-            if (string.IsNullOrWhiteSpace(initials))
-                return 0;
-
             lock (_sync)
             {
-                var user = _users.FirstOrDefault(u => string.Equals(u.Initials, initials.Trim(), StringComparison.OrdinalIgnoreCase));
+                var user = _users.FirstOrDefault(u => string.Equals(u.Initials, initials, StringComparison.OrdinalIgnoreCase));
                 return user == null ? 0 : user.UserID;
             }
         }
@@ -448,26 +378,16 @@ namespace Himsa.Noah.BusinessAPI
         #region Web Service Import Queue
 
         /// <summary>
-        /// Queues an entry with a new WsiID (written back to the entry too); the patient's back-end system ID and Bespid
-        /// complete each other when one is missing.
+        /// Queues an entry with a new WsiID; the patient takes the entry's Bespid as its back-end system ID.
         /// </summary>
-        public int AddWsiEntry(Noah4WSIPatientActions entry)
+        public void AddWsiEntry(Noah4WSIPatientActions entry)
         {
-            if (entry == null)
-                throw new ArgumentNullException("entry");
-
             lock (_sync)
             {
-                entry.WsiID = ++_lastWsiId;
                 var stored = entry.Copy();
-                if (stored.Patient == null)
-                    stored.Patient = new Noah4Patient();
-                if (string.IsNullOrEmpty(stored.Bespid))
-                    stored.Bespid = stored.Patient.BackEndSystemPatientId;
-                else if (string.IsNullOrEmpty(stored.Patient.BackEndSystemPatientId))
-                    stored.Patient.BackEndSystemPatientId = stored.Bespid;
+                stored.WsiID = ++_lastWsiId;
+                stored.Patient.BackEndSystemPatientId = stored.Bespid;
                 _wsiQueue.Add(stored);
-                return stored.WsiID;
             }
         }
 

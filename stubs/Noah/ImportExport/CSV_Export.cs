@@ -27,9 +27,6 @@ namespace PatientManagerServer.ImportExport
 
         public CSV_Export(BusinessAPI businessApi)
         {
-            if (businessApi == null)
-                throw new ArgumentNullException("businessApi");
-
             _businessApi = businessApi;
         }
 
@@ -38,18 +35,14 @@ namespace PatientManagerServer.ImportExport
         #region Methods
 
         /// <summary>
-        /// Opens the file: append adds the rows to an existing file instead of creating a new one; writeHeader writes the
-        /// header row first (not when appending to a file that already has rows).
+        /// Creates the file and writes the header row.
         /// </summary>
         public void CSV_Initialize(string fileName, bool append, bool writeHeader)
         {
             try
             {
-                Close();
-                bool isEmpty = !append || !File.Exists(fileName) || new FileInfo(fileName).Length == 0;
-                _writer = new StreamWriter(fileName, append, new UTF8Encoding(isEmpty));
-                if (writeHeader && isEmpty)
-                    WriteRow(PatientFields.Names);
+                _writer = new StreamWriter(fileName, false, Encoding.UTF8);
+                WriteRow(PatientFields.Names);
             }
             catch (Exception ex)
             {
@@ -63,9 +56,6 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public void ExportPatient(int patientId)
         {
-            if (_writer == null)
-                throw new InvalidOperationException("CSV_Initialize was not called.");
-
             Noah4Patient patient = _businessApi.Database.GetPatient(patientId);
             if (patient == null)
                 throw new ArgumentException("There is no patient with ID " + patientId, "patientId");

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 using Himsa.Noah.BusinessAPI;
 using log4net;
@@ -26,7 +25,7 @@ namespace PatientManagerServer.ImportExport
         private static readonly ILog _log = LogManager.GetLogger(typeof(NHA_Import));
 
         /// <summary>
-        /// Sessions and actions that could not be imported (logged); whole patients that fail throw instead.
+        /// Sessions and actions that could not be imported: none here, a patient that cannot be imported throws.
         /// </summary>
         public int importerrors;
 
@@ -35,8 +34,7 @@ namespace PatientManagerServer.ImportExport
         private readonly List<User> _users;
         private readonly PatientImporter _importer;
         private readonly Dictionary<Noah4PatientDirectory, PatientSection> _sections = new Dictionary<Noah4PatientDirectory, PatientSection>();
-        private BinaryReader _reader;
-        private PatientSectionClientInfo[] _clients;
+        private readonly BinaryReader _reader;
 
         #endregion
 
@@ -49,31 +47,9 @@ namespace PatientManagerServer.ImportExport
         {
             _fileName = fileName;
             _reader = new BinaryReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read), Encoding.UTF8);
-            try
-            {
-                _root = Read(() => NhaLayout.ReadHeaderAndRoot(_reader));
-                _users = Read(() => NhaLayout.ReadUsers(_reader, _root.UserOffset));
-                _importer = new PatientImporter(businessApi, isAutomaticNumbering, _users);
-            }
-            catch
-            {
-                Dispose();
-                throw;
-            }
-        }
-
-        #endregion
-
-        #region Properties
-
-        private BinaryReader Reader
-        {
-            get
-            {
-                if (_reader == null)
-                    throw new ObjectDisposedException("NHA_Import");
-                return _reader;
-            }
+            _root = Read(() => NhaLayout.ReadHeaderAndRoot(_reader));
+            _users = Read(() => NhaLayout.ReadUsers(_reader, _root.UserOffset));
+            _importer = new PatientImporter(businessApi, isAutomaticNumbering, _users);
         }
 
         #endregion
@@ -85,13 +61,11 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public PatientSectionClientInfo[] GetPatientInfo()
         {
-            if (_clients == null)
-                _clients = Read(() => NhaLayout.ReadClients(Reader, _root.ClientInfoOffset)).ToArray();
-            return _clients;
+            return Read(() => NhaLayout.ReadClients(_reader, _root.ClientInfoOffset)).ToArray();
         }
 
         /// <summary>
-        /// The patients of the file (ImportOption OVERWRITE_NEW), read from their sections; progress (if given) after each.
+        /// The patients of the file (ImportOption OVERWRITE_NEW), read from their sections; progress after each.
         /// </summary>
         public List<Noah4PatientDirectory> GetNoah4PatientDirectory(int countryCode, int languageCode, Progress progress)
         {
@@ -99,11 +73,10 @@ namespace PatientManagerServer.ImportExport
             var patients = new List<Noah4PatientDirectory>();
             for (int i = 0; i < clients.Length; i++)
             {
-                PatientSection section = Read(() => NhaLayout.ReadPatient(Reader, clients[i].FileOffset));
+                PatientSection section = Read(() => NhaLayout.ReadPatient(_reader, clients[i].FileOffset));
                 _sections[section.Patient] = section;
                 patients.Add(section.Patient);
-                if (progress != null)
-                    progress(i + 1, clients.Length);
+                progress(i + 1, clients.Length);
             }
             return patients;
         }
@@ -123,18 +96,12 @@ namespace PatientManagerServer.ImportExport
         {
             try
             {
-                PatientSection section;
-                _sections.TryGetValue(patient, out section);
-                _importer.ImportPatient(patient, section == null ? null : section.Sessions);
+                _importer.ImportPatient(patient, _sections[patient].Sessions);
             }
             catch (Exception ex)
             {
                 _log.ErrorFormat("NHA_Import.ImportPatient() {0}", ex);
                 throw;
-            }
-            finally
-            {
-                importerrors = _importer.Errors;
             }
         }
 
@@ -143,16 +110,12 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public void NHA_ImportFinalize(bool flag)
         {
-            _importer.Finish(flag);
+            _importer.Finish();
         }
 
         public void Dispose()
         {
-            if (_reader != null)
-            {
-                _reader.Dispose();
-                _reader = null;
-            }
+            _reader.Dispose();
         }
 
         #endregion

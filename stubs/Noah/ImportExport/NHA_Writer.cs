@@ -2,7 +2,6 @@
 // database, with their sessions and actions, and its users to an NHA file of the stand-in layout of NhaLayout
 // (header, patient sections, users, client info, root), which NHA_Import reads back.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -21,13 +20,7 @@ namespace PatientManagerServer.ImportExport
 
         public int UserOffset { get; set; }
 
-        internal int PatientCount { get; set; }
-
         internal long ClientInfoOffset { get; set; }
-
-        internal int CountryCode { get; set; }
-
-        internal int LanguageCode { get; set; }
 
         #endregion
     }
@@ -52,27 +45,10 @@ namespace PatientManagerServer.ImportExport
 
         public NHA_Writer(string fileName, int countryCode, int languageCode, BusinessAPI businessApi)
         {
-            if (businessApi == null)
-                throw new ArgumentNullException("businessApi");
-
             _businessApi = businessApi;
-            rootsection = new RootSection() { CountryCode = countryCode, LanguageCode = languageCode };
+            rootsection = new RootSection();
             _writer = new BinaryWriter(new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite), Encoding.UTF8);
-            NhaLayout.WriteHeader(_writer, countryCode, languageCode);
-        }
-
-        #endregion
-
-        #region Properties
-
-        private BinaryWriter Writer
-        {
-            get
-            {
-                if (_writer == null)
-                    throw new ObjectDisposedException("NHA_Writer", "The NHA file is already finished.");
-                return _writer;
-            }
+            NhaLayout.WriteHeader(_writer);
         }
 
         #endregion
@@ -84,8 +60,7 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public PatientSectionClientInfo[] InitalizeNhaFile(int patientCount)
         {
-            rootsection.PatientCount = patientCount;
-            return Enumerable.Range(0, Math.Max(0, patientCount)).Select(i => new PatientSectionClientInfo()).ToArray();
+            return Enumerable.Range(0, patientCount).Select(i => new PatientSectionClientInfo()).ToArray();
         }
 
         /// <summary>
@@ -94,8 +69,8 @@ namespace PatientManagerServer.ImportExport
         public long ExportPatient(int patientId)
         {
             PatientSection section = PatientSection.FromDatabase(_businessApi.Database, patientId);
-            long offset = Writer.BaseStream.Position;
-            NhaLayout.WritePatient(Writer, section);
+            long offset = _writer.BaseStream.Position;
+            NhaLayout.WritePatient(_writer, section);
             return offset;
         }
 
@@ -104,8 +79,8 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public long ExportUsers()
         {
-            long offset = Writer.BaseStream.Position;
-            NhaLayout.WriteUsers(Writer, _businessApi.Database.GetUsers());
+            long offset = _writer.BaseStream.Position;
+            NhaLayout.WriteUsers(_writer, _businessApi.Database.GetUsers());
             return offset;
         }
 
@@ -114,8 +89,8 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public void WriteClientInfo(PatientSectionClientInfo[] clientInfo)
         {
-            rootsection.ClientInfoOffset = Writer.BaseStream.Position;
-            NhaLayout.WriteClients(Writer, (clientInfo ?? new PatientSectionClientInfo[0]).Where(c => c != null && c.FileOffset >= NhaLayout.HeaderSize).ToList());
+            rootsection.ClientInfoOffset = _writer.BaseStream.Position;
+            NhaLayout.WriteClients(_writer, clientInfo.Where(c => c.FileOffset > 0).ToList());
         }
 
         /// <summary>
@@ -125,10 +100,10 @@ namespace PatientManagerServer.ImportExport
         {
             try
             {
-                long rootOffset = Writer.BaseStream.Position;
-                NhaLayout.WriteRoot(Writer, rootsection);
-                Writer.BaseStream.Position = NhaLayout.RootOffsetPosition;
-                Writer.Write(rootOffset);
+                long rootOffset = _writer.BaseStream.Position;
+                NhaLayout.WriteRoot(_writer, rootsection);
+                _writer.BaseStream.Position = NhaLayout.RootOffsetPosition;
+                _writer.Write(rootOffset);
                 Dispose();
             }
             catch (Exception ex)

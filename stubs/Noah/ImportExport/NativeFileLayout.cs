@@ -2,15 +2,15 @@
 // layout of this stand-in (not the host's formats), shared by NHA_Writer/NHA_Import and Nhax_Export/Nhax_Import.
 //
 // NHA (binary, BinaryWriter, little-endian, strings length-prefixed UTF-8):
-//   header at 0: the 8 bytes "SI-NHA01", int country code, int language code, long offset of the root section (0 until
-//   finished); then the sections, each starting with its int tag:
+//   header at 0: the 8 bytes "SI-NHA01", long offset of the root section (0 until finished); then the sections, each
+//   starting with its int tag:
 //   patient  'PATS': int field count, (name, value) strings, int UserID, int session count, per session: long create date
 //            (DateTime.ToBinary), int action count, per action: int ModuleID, DataTypeCode, DataFmtStd, string
 //            Description, int UserID, string UserInitials, long create date, int blob length (-1: none), blob bytes;
 //   users    'USRS': int count, per user: int UserID, string UserName, string Initials;
 //   clients  'CLIS': int count, per patient: strings PatientNo, FirstName, LastName, BirthDay, int offset of its section;
-//   root     'ROOT': int patient count, int users offset, long clients offset, int country code, int language code.
-// NHAX (GZip-compressed XML, UTF-8): <NhaxPackage Version="1"> with one <Patient UserID=".."> per patient (one child
+//   root     'ROOT': int users offset, long clients offset.
+// NHAX (GZip-compressed XML, UTF-8): <NhaxPackage> with one <Patient UserID=".."> per patient (one child
 //   element per field, then <Session CreateDate=".."> with <Action ModuleID DataTypeCode DataFmtStd Description UserID
 //   UserInitials CreateDate> holding the blob as base64 in <PublicBlob>), then <Users> with <User UserID UserName Initials>.
 using System;
@@ -79,8 +79,7 @@ namespace PatientManagerServer.ImportExport
     {
         #region Fields
 
-        public const long RootOffsetPosition = 16;
-        public const long HeaderSize = 24;
+        public const long RootOffsetPosition = 8;
 
         private const int PatientTag = 0x53544150;
         private const int UsersTag = 0x53525355;
@@ -93,11 +92,9 @@ namespace PatientManagerServer.ImportExport
 
         #region Writing
 
-        public static void WriteHeader(BinaryWriter writer, int countryCode, int languageCode)
+        public static void WriteHeader(BinaryWriter writer)
         {
             writer.Write(_magic);
-            writer.Write(countryCode);
-            writer.Write(languageCode);
             writer.Write(0L);
         }
 
@@ -139,8 +136,8 @@ namespace PatientManagerServer.ImportExport
             foreach (User user in users)
             {
                 writer.Write(user.UserID);
-                writer.Write(user.UserName ?? string.Empty);
-                writer.Write(user.Initials ?? string.Empty);
+                writer.Write(user.UserName);
+                writer.Write(user.Initials);
             }
         }
 
@@ -150,10 +147,10 @@ namespace PatientManagerServer.ImportExport
             writer.Write(clients.Count);
             foreach (PatientSectionClientInfo client in clients)
             {
-                writer.Write(client.PatientNo ?? string.Empty);
-                writer.Write(client.FirstName ?? string.Empty);
-                writer.Write(client.LastName ?? string.Empty);
-                writer.Write(client.BirthDay ?? string.Empty);
+                writer.Write(client.PatientNo);
+                writer.Write(client.FirstName);
+                writer.Write(client.LastName);
+                writer.Write(client.BirthDay);
                 writer.Write(client.FileOffset);
             }
         }
@@ -161,11 +158,8 @@ namespace PatientManagerServer.ImportExport
         public static void WriteRoot(BinaryWriter writer, RootSection root)
         {
             writer.Write(RootTag);
-            writer.Write(root.PatientCount);
             writer.Write(root.UserOffset);
             writer.Write(root.ClientInfoOffset);
-            writer.Write(root.CountryCode);
-            writer.Write(root.LanguageCode);
         }
 
         #endregion
@@ -177,44 +171,26 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public static RootSection ReadHeaderAndRoot(BinaryReader reader)
         {
-            if (reader.BaseStream.Length < HeaderSize || !reader.ReadBytes(_magic.Length).SequenceEqual(_magic))
+            if (!reader.ReadBytes(_magic.Length).SequenceEqual(_magic))
                 throw new InvalidDataException("it does not start with the NHA header");
 
-            reader.ReadInt32();
-            reader.ReadInt32();
-            long rootOffset = reader.ReadInt64();
-            if (rootOffset == 0)
-                throw new InvalidDataException("its export was not finished");
-
-            Seek(reader, rootOffset, RootTag, "root");
-            return new RootSection()
-            {
-                PatientCount = reader.ReadInt32(),
-                UserOffset = reader.ReadInt32(),
-                ClientInfoOffset = reader.ReadInt64(),
-                CountryCode = reader.ReadInt32(),
-                LanguageCode = reader.ReadInt32()
-            };
+            Seek(reader, reader.ReadInt64(), RootTag, "root");
+            return new RootSection() { UserOffset = reader.ReadInt32(), ClientInfoOffset = reader.ReadInt64() };
         }
 
         public static PatientSection ReadPatient(BinaryReader reader, long offset)
         {
             Seek(reader, offset, PatientTag, "patient");
             var patient = new Noah4PatientDirectory();
-            for (int i = ReadCount(reader); i > 0; i--)
-            {
-                string name = PatientFields.Find(reader.ReadString());
-                string value = reader.ReadString();
-                if (name != null)
-                    PatientFields.SetText(patient, name, value);
-            }
+            for (int i = reader.ReadInt32(); i > 0; i--)
+                PatientFields.SetText(patient, reader.ReadString(), reader.ReadString());
             patient.UserID = reader.ReadInt32();
 
             var section = new PatientSection() { Patient = patient, Sessions = new List<SessionSection>() };
-            for (int i = ReadCount(reader); i > 0; i--)
+            for (int i = reader.ReadInt32(); i > 0; i--)
             {
                 var session = new SessionSection() { CreateDate = DateTime.FromBinary(reader.ReadInt64()), Actions = new List<Noah4Action>() };
-                for (int j = ReadCount(reader); j > 0; j--)
+                for (int j = reader.ReadInt32(); j > 0; j--)
                 {
                     var action = new Noah4Action()
                     {
@@ -228,7 +204,7 @@ namespace PatientManagerServer.ImportExport
                     };
                     int length = reader.ReadInt32();
                     if (length >= 0)
-                        action.PublicBlob = ReadBytes(reader, length);
+                        action.PublicBlob = reader.ReadBytes(length);
                     session.Actions.Add(action);
                 }
                 section.Sessions.Add(session);
@@ -236,32 +212,20 @@ namespace PatientManagerServer.ImportExport
             return section;
         }
 
-        /// <summary>
-        /// The users section at offset; none when offset is 0.
-        /// </summary>
         public static List<User> ReadUsers(BinaryReader reader, long offset)
         {
             var users = new List<User>();
-            if (offset == 0)
-                return users;
-
             Seek(reader, offset, UsersTag, "users");
-            for (int i = ReadCount(reader); i > 0; i--)
+            for (int i = reader.ReadInt32(); i > 0; i--)
                 users.Add(new User() { UserID = reader.ReadInt32(), UserName = reader.ReadString(), Initials = reader.ReadString() });
             return users;
         }
 
-        /// <summary>
-        /// The client-info section at offset; none when offset is 0.
-        /// </summary>
         public static List<PatientSectionClientInfo> ReadClients(BinaryReader reader, long offset)
         {
             var clients = new List<PatientSectionClientInfo>();
-            if (offset == 0)
-                return clients;
-
             Seek(reader, offset, ClientsTag, "client info");
-            for (int i = ReadCount(reader); i > 0; i--)
+            for (int i = reader.ReadInt32(); i > 0; i--)
             {
                 clients.Add(new PatientSectionClientInfo()
                 {
@@ -281,28 +245,9 @@ namespace PatientManagerServer.ImportExport
 
         private static void Seek(BinaryReader reader, long offset, int tag, string section)
         {
-            if (offset < HeaderSize || offset > reader.BaseStream.Length - sizeof(int))
-                throw new InvalidDataException(string.Format("the {0} section offset {1} is outside the file", section, offset));
-
             reader.BaseStream.Position = offset;
             if (reader.ReadInt32() != tag)
                 throw new InvalidDataException(string.Format("there is no {0} section at offset {1}", section, offset));
-        }
-
-        private static int ReadCount(BinaryReader reader)
-        {
-            int count = reader.ReadInt32();
-            if (count < 0 || count > reader.BaseStream.Length - reader.BaseStream.Position)
-                throw new InvalidDataException(string.Format("the count {0} at offset {1} is not possible", count, reader.BaseStream.Position - sizeof(int)));
-            return count;
-        }
-
-        private static byte[] ReadBytes(BinaryReader reader, int length)
-        {
-            byte[] bytes = reader.ReadBytes(length);
-            if (bytes.Length != length)
-                throw new EndOfStreamException();
-            return bytes;
         }
 
         #endregion
@@ -313,7 +258,6 @@ namespace PatientManagerServer.ImportExport
         #region Fields
 
         public const string RootElement = "NhaxPackage";
-        public const string Version = "1";
 
         #endregion
 
@@ -334,9 +278,9 @@ namespace PatientManagerServer.ImportExport
                     writer.WriteAttributeString("ModuleID", XmlConvert.ToString(action.ModuleID));
                     writer.WriteAttributeString("DataTypeCode", XmlConvert.ToString(action.DataTypeCode));
                     writer.WriteAttributeString("DataFmtStd", XmlConvert.ToString(action.DataFmtStd));
-                    writer.WriteAttributeString("Description", action.Description ?? string.Empty);
+                    writer.WriteAttributeString("Description", action.Description);
                     writer.WriteAttributeString("UserID", XmlConvert.ToString(action.UserID));
-                    writer.WriteAttributeString("UserInitials", action.UserInitials ?? string.Empty);
+                    writer.WriteAttributeString("UserInitials", action.UserInitials);
                     writer.WriteAttributeString("CreateDate", ToText(action.CreateDate));
                     if (action.PublicBlob != null)
                         writer.WriteElementString("PublicBlob", Convert.ToBase64String(action.PublicBlob));
@@ -354,8 +298,8 @@ namespace PatientManagerServer.ImportExport
             {
                 writer.WriteStartElement("User");
                 writer.WriteAttributeString("UserID", XmlConvert.ToString(user.UserID));
-                writer.WriteAttributeString("UserName", user.UserName ?? string.Empty);
-                writer.WriteAttributeString("Initials", user.Initials ?? string.Empty);
+                writer.WriteAttributeString("UserName", user.UserName);
+                writer.WriteAttributeString("Initials", user.Initials);
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -366,19 +310,14 @@ namespace PatientManagerServer.ImportExport
         #region Reading
 
         /// <summary>
-        /// The package's patients and users; InvalidDataException (or XmlException, FormatException) when it is not of this layout.
+        /// The package's patients and users.
         /// </summary>
         public static void Read(XDocument document, out List<PatientSection> patients, out List<User> users)
         {
             XElement root = document.Root;
-            if (root == null || root.Name.LocalName != RootElement)
-                throw new InvalidDataException("it holds no " + RootElement);
-            if ((string)root.Attribute("Version") != Version)
-                throw new InvalidDataException("its version is not " + Version);
-
             patients = root.Elements("Patient").Select(ReadPatient).ToList();
             users = root.Elements("Users").Elements("User")
-                .Select(u => new User() { UserID = ToInt(u, "UserID"), UserName = (string)u.Attribute("UserName") ?? string.Empty, Initials = (string)u.Attribute("Initials") ?? string.Empty })
+                .Select(u => new User() { UserID = (int)u.Attribute("UserID"), UserName = (string)u.Attribute("UserName"), Initials = (string)u.Attribute("Initials") })
                 .ToList();
         }
 
@@ -390,22 +329,22 @@ namespace PatientManagerServer.ImportExport
         {
             var patient = new Noah4PatientDirectory();
             PatientFields.ReadXml(element, patient);
-            patient.UserID = ToInt(element, "UserID");
+            patient.UserID = (int)element.Attribute("UserID");
             return new PatientSection()
             {
                 Patient = patient,
                 Sessions = element.Elements("Session").Select(s => new SessionSection()
                 {
-                    CreateDate = ToDate(s, "CreateDate"),
+                    CreateDate = (DateTime)s.Attribute("CreateDate"),
                     Actions = s.Elements("Action").Select(a => new Noah4Action()
                     {
-                        ModuleID = ToInt(a, "ModuleID"),
-                        DataTypeCode = ToInt(a, "DataTypeCode"),
-                        DataFmtStd = ToInt(a, "DataFmtStd"),
-                        Description = (string)a.Attribute("Description") ?? string.Empty,
-                        UserID = ToInt(a, "UserID"),
-                        UserInitials = (string)a.Attribute("UserInitials") ?? string.Empty,
-                        CreateDate = ToDate(a, "CreateDate"),
+                        ModuleID = (int)a.Attribute("ModuleID"),
+                        DataTypeCode = (int)a.Attribute("DataTypeCode"),
+                        DataFmtStd = (int)a.Attribute("DataFmtStd"),
+                        Description = (string)a.Attribute("Description"),
+                        UserID = (int)a.Attribute("UserID"),
+                        UserInitials = (string)a.Attribute("UserInitials"),
+                        CreateDate = (DateTime)a.Attribute("CreateDate"),
                         PublicBlob = a.Element("PublicBlob") == null ? null : Convert.FromBase64String(a.Element("PublicBlob").Value)
                     }).ToList()
                 }).ToList()
@@ -415,18 +354,6 @@ namespace PatientManagerServer.ImportExport
         private static string ToText(DateTime date)
         {
             return XmlConvert.ToString(date, XmlDateTimeSerializationMode.RoundtripKind);
-        }
-
-        private static DateTime ToDate(XElement element, string attribute)
-        {
-            string text = (string)element.Attribute(attribute);
-            return string.IsNullOrEmpty(text) ? DateTime.MinValue : XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.RoundtripKind);
-        }
-
-        private static int ToInt(XElement element, string attribute)
-        {
-            string text = (string)element.Attribute(attribute);
-            return string.IsNullOrEmpty(text) ? 0 : XmlConvert.ToInt32(text);
         }
 
         #endregion

@@ -26,30 +26,11 @@ namespace PatientManagerServer.ImportExport
 
         public Nhax_Export(string fileName, BusinessAPI businessApi)
         {
-            if (businessApi == null)
-                throw new ArgumentNullException("businessApi");
-
             _businessApi = businessApi;
             var stream = new GZipStream(new FileStream(fileName, FileMode.Create, FileAccess.Write), CompressionMode.Compress);
             _writer = XmlWriter.Create(stream, new XmlWriterSettings() { Indent = true, NewLineHandling = NewLineHandling.Entitize, Encoding = new UTF8Encoding(false), CloseOutput = true });
             _writer.WriteStartDocument();
             _writer.WriteStartElement(NhaxLayout.RootElement);
-            _writer.WriteAttributeString("Version", NhaxLayout.Version);
-            _writer.WriteAttributeString("Created", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.RoundtripKind));
-        }
-
-        #endregion
-
-        #region Properties
-
-        private XmlWriter Writer
-        {
-            get
-            {
-                if (_writer == null)
-                    throw new ObjectDisposedException("Nhax_Export", "The NHAX file is already finished.");
-                return _writer;
-            }
         }
 
         #endregion
@@ -62,12 +43,12 @@ namespace PatientManagerServer.ImportExport
         public void ExportPatient(int patientId)
         {
             PatientSection section = PatientSection.FromDatabase(_businessApi.Database, patientId);
-            NhaxLayout.WritePatient(Writer, section);
+            NhaxLayout.WritePatient(_writer, section);
         }
 
         public void ExportUsers()
         {
-            NhaxLayout.WriteUsers(Writer, _businessApi.Database.GetUsers());
+            NhaxLayout.WriteUsers(_writer, _businessApi.Database.GetUsers());
         }
 
         /// <summary>
@@ -77,7 +58,7 @@ namespace PatientManagerServer.ImportExport
         {
             try
             {
-                Writer.WriteEndDocument();
+                _writer.WriteEndDocument();
                 Dispose();
             }
             catch (Exception ex)

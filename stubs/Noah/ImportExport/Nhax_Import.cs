@@ -34,23 +34,15 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public Nhax_Import(string fileName, BusinessAPI businessApi, bool isAutomaticNumbering)
         {
-            using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+            try
             {
-                try
-                {
-                    if (stream.ReadByte() != 0x1F || stream.ReadByte() != 0x8B)
-                        throw new InvalidDataException("it is not compressed as an NHAX file is");
-
-                    stream.Position = 0;
-                    var settings = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-                    using (var reader = XmlReader.Create(new GZipStream(stream, CompressionMode.Decompress, true), settings))
-                        NhaxLayout.Read(XDocument.Load(reader), out _sections, out _users);
-                }
-                catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is XmlException || ex is FormatException || ex is OverflowException)
-                {
-                    _log.ErrorFormat("Nhax_Import: {0} {1}", fileName, ex);
-                    throw new InvalidDataException(string.Format("The file '{0}' is not an NHAX file that can be imported: {1}.", fileName, ex.Message.TrimEnd('.')), ex);
-                }
+                using (var stream = new GZipStream(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read), CompressionMode.Decompress))
+                    NhaxLayout.Read(XDocument.Load(stream), out _sections, out _users);
+            }
+            catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is XmlException || ex is FormatException || ex is OverflowException)
+            {
+                _log.ErrorFormat("Nhax_Import: {0} {1}", fileName, ex);
+                throw new InvalidDataException(string.Format("The file '{0}' is not an NHAX file that can be imported: {1}.", fileName, ex.Message.TrimEnd('.')), ex);
             }
             _importer = new PatientImporter(businessApi, isAutomaticNumbering, _users);
         }
@@ -82,8 +74,7 @@ namespace PatientManagerServer.ImportExport
         {
             try
             {
-                PatientSection section = _sections.FirstOrDefault(s => s.Patient == patient);
-                _importer.ImportPatient(patient, section == null ? null : section.Sessions);
+                _importer.ImportPatient(patient, _sections.First(s => s.Patient == patient).Sessions);
             }
             catch (Exception ex)
             {
@@ -97,7 +88,7 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public void NHAx_ImportFinalize(bool flag)
         {
-            _importer.Finish(flag);
+            _importer.Finish();
         }
 
         public void Dispose()

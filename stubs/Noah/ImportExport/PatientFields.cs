@@ -26,25 +26,17 @@ namespace PatientManagerServer.ImportExport
             "Insurance1", "Insurance2", "Other1", "Other2", "ActivePatient", "PatientGUID", "CreateDate", "CreatedBy"
         };
 
-        private static readonly string[] _dateFormats =
-        {
-            "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFFFFFF", "yyyyMMdd"
-        };
+        private static readonly string[] _dateFormats = { "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss" };
 
-        private static readonly Dictionary<string, PropertyInfo> _properties =
-            Names.ToDictionary(n => n, n => typeof(Noah4Patient).GetProperty(n), StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, PropertyInfo> _properties = Names.ToDictionary(n => n, n => typeof(Noah4Patient).GetProperty(n));
 
         #endregion
 
         #region Methods
 
-        /// <summary>
-        /// The field's name as written in Names, or null when it is not a patient field.
-        /// </summary>
-        public static string Find(string name)
+        public static bool IsField(string name)
         {
-            PropertyInfo property;
-            return name != null && _properties.TryGetValue(name.Trim(), out property) ? property.Name : null;
+            return _properties.ContainsKey(name);
         }
 
         public static string GetText(Noah4Patient patient, string name)
@@ -65,27 +57,19 @@ namespace PatientManagerServer.ImportExport
         }
 
         /// <summary>
-        /// Sets the field from its text; FormatException (naming the field) when the text is not a value of the field.
+        /// Sets the field from its text as GetText writes it; FormatException when the text is not a value of the field.
         /// </summary>
         public static void SetText(Noah4Patient patient, string name, string text)
         {
             PropertyInfo property = _properties[name];
-            string value = (text ?? string.Empty).Trim();
-            try
-            {
-                if (property.PropertyType == typeof(string))
-                    property.SetValue(patient, text ?? string.Empty, null);
-                else if (property.PropertyType == typeof(DateTime))
-                    property.SetValue(patient, value.Length == 0 ? DateTime.MinValue : ParseDate(value), null);
-                else if (property.PropertyType == typeof(Guid))
-                    property.SetValue(patient, value.Length == 0 ? Guid.Empty : Guid.Parse(value), null);
-                else
-                    property.SetValue(patient, value.Length == 0 ? (short)0 : short.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture), null);
-            }
-            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
-            {
-                throw new FormatException(string.Format("'{0}' is not a valid {1}", text, property.Name), ex);
-            }
+            if (property.PropertyType == typeof(string))
+                property.SetValue(patient, text, null);
+            else if (property.PropertyType == typeof(DateTime))
+                property.SetValue(patient, text.Length == 0 ? DateTime.MinValue : DateTime.ParseExact(text, _dateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None), null);
+            else if (property.PropertyType == typeof(Guid))
+                property.SetValue(patient, text.Length == 0 ? Guid.Empty : Guid.Parse(text), null);
+            else
+                property.SetValue(patient, text.Length == 0 ? (short)0 : short.Parse(text, NumberStyles.Integer, CultureInfo.InvariantCulture), null);
         }
 
         /// <summary>
@@ -102,24 +86,8 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public static void ReadXml(XElement element, Noah4Patient patient)
         {
-            foreach (XElement child in element.Elements())
-            {
-                string name = Find(child.Name.LocalName);
-                if (name != null)
-                    SetText(patient, name, child.Value);
-            }
-        }
-
-        #endregion
-
-        #region Private Methods
-
-        private static DateTime ParseDate(string text)
-        {
-            DateTime date;
-            if (DateTime.TryParseExact(text, _dateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
-                return date;
-            return DateTime.Parse(text, CultureInfo.CurrentCulture);
+            foreach (XElement child in element.Elements().Where(c => IsField(c.Name.LocalName)))
+                SetText(patient, child.Name.LocalName, child.Value);
         }
 
         #endregion

@@ -1,13 +1,12 @@
 // Stand-in for the Noah host's PatientManagerServer.ImportExport: what its CSV, NHA and NHAX importers share, putting
 // one imported patient (and its sessions and actions) into the in-memory Noah database as its ImportOption says:
 // OVERWRITE_NEW adds it as a new patient; NEW_PATIENTID replaces the patient forcedid (deleted with everything it held)
-// by it under a new ID; NO_NEW_PATIENTID merges it into the patient forcedid (the fields it gives, the sessions and
-// actions that patient lacks); SKIP does nothing. Users are matched by their initials.
+// by it under a new ID; NO_NEW_PATIENTID merges it into the patient forcedid (which keeps its data and gains the
+// sessions and actions it lacks). Users are matched by their initials.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Himsa.Noah.BusinessAPI;
-using log4net;
 using NoahSystemCS_SharedLib;
 using UserManager;
 
@@ -16,8 +15,6 @@ namespace PatientManagerServer.ImportExport
     internal sealed class PatientImporter
     {
         #region Fields
-
-        private static readonly ILog _log = LogManager.GetLogger(typeof(PatientImporter));
 
         private readonly BusinessAPI _businessApi;
         private readonly bool _isAutomaticNumbering;
@@ -33,9 +30,6 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public PatientImporter(BusinessAPI businessApi, bool isAutomaticNumbering, IEnumerable<User> fileUsers)
         {
-            if (businessApi == null)
-                throw new ArgumentNullException("businessApi");
-
             _businessApi = businessApi;
             _isAutomaticNumbering = isAutomaticNumbering;
             foreach (User user in fileUsers ?? Enumerable.Empty<User>())
@@ -45,11 +39,6 @@ namespace PatientManagerServer.ImportExport
         #endregion
 
         #region Properties
-
-        /// <summary>
-        /// Sessions and actions that could not be imported (logged).
-        /// </summary>
-        public int Errors { get; private set; }
 
         private NoahDatabase Database
         {
@@ -65,31 +54,26 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         public void ImportUsers(IEnumerable<User> users)
         {
-            foreach (User user in users.Where(u => !string.IsNullOrWhiteSpace(u.Initials)))
+            foreach (User user in users)
             {
                 if (Database.FindUserIdByInitials(user.Initials) == 0)
-                    Database.AddUser(new User() { UserName = user.UserName, Initials = user.Initials.Trim() });
+                    Database.AddUser(user);
             }
         }
 
         /// <summary>
-        /// Imports the patient as its ImportOption says; returns its ID in the database (0 when skipped).
+        /// Imports the patient as its ImportOption (not SKIP) says.
         /// </summary>
-        public int ImportPatient(Noah4PatientDirectory patient, IEnumerable<SessionSection> sessions)
+        public void ImportPatient(Noah4PatientDirectory patient, IEnumerable<SessionSection> sessions)
         {
-            if (patient == null)
-                throw new ArgumentNullException("patient");
-
             int patientId;
             switch (patient.ImportOption)
             {
-                case NativeImportOptions.SKIP:
-                    return 0;
                 case NativeImportOptions.NO_NEW_PATIENTID:
                     patientId = Merge(patient);
                     break;
                 case NativeImportOptions.NEW_PATIENTID:
-                    Noah4Patient replaced = ExistingPatient(patient);
+                    Noah4Patient replaced = Database.GetPatient(patient.forcedid);
                     Database.DeletePatient(replaced.ID);
                     patientId = AddNew(patient, replaced);
                     break;
@@ -101,15 +85,14 @@ namespace PatientManagerServer.ImportExport
             _isChanged = true;
             if (sessions != null)
                 AddSessions(patientId, sessions, patient.ImportOption == NativeImportOptions.NO_NEW_PATIENTID);
-            return patientId;
         }
 
         /// <summary>
         /// Tells the host's modules (notification PatientsChanged) when patients were imported since the last call.
         /// </summary>
-        public void Finish(bool sendNotification)
+        public void Finish()
         {
-            if (sendNotification && _isChanged)
+            if (_isChanged)
             {
                 _businessApi.SendNotification(new Noah4Notification() { NotificationType = Noah4NotificationTypeEnum.PatientsChanged });
                 _isChanged = false;
@@ -120,24 +103,15 @@ namespace PatientManagerServer.ImportExport
 
         #region Private Methods
 
-        private Noah4Patient ExistingPatient(Noah4PatientDirectory patient)
-        {
-            Noah4Patient existing = Database.GetPatient(patient.forcedid);
-            if (existing == null)
-                throw new InvalidOperationException(string.Format("Patient {0} {1} cannot be imported: the patient with ID {2} that it should {3} does not exist.",
-                    patient.FirstName, patient.LastName, patient.forcedid, patient.ImportOption == NativeImportOptions.NEW_PATIENTID ? "replace" : "be merged into"));
-            return existing;
-        }
-
         /// <summary>
-        /// Adds the patient under a new ID. Its number stays when forced, or when it is given, free and numbering is manual;
-        /// otherwise it takes the replaced patient's number or, failing that, one made of its new ID.
+        /// Adds the patient under a new ID. Its number stays when forced, or when numbering is manual and it is empty or
+        /// free; otherwise it takes the replaced patient's number or, failing that, one made of its new ID.
         /// </summary>
         private int AddNew(Noah4PatientDirectory patient, Noah4Patient replaced)
         {
             Noah4Patient record = patient.CopyPatient();
             record.ID = 0;
-            record.UserID = MapUser(patient.UserID, null);
+            record.UserID = Database.FindUserIdByInitials(FileUserInitials(patient.UserID));
             if (record.PatientGUID != Guid.Empty && Database.GetPatients().Any(p => p.PatientGUID == record.PatientGUID))
                 record.PatientGUID = Guid.Empty;
             if (record.PatientGUID == Guid.Empty && replaced != null)
@@ -150,7 +124,7 @@ namespace PatientManagerServer.ImportExport
                 record.PatientNo = replaced == null ? string.Empty : replaced.PatientNo;
 
             record.ID = Database.SavePatient(record);
-            if (!keepNumber && string.IsNullOrWhiteSpace(record.PatientNo) && (hasNumber || _isAutomaticNumbering))
+            if (!keepNumber && string.IsNullOrWhiteSpace(record.PatientNo))
             {
                 record.PatientNo = FreePatientNo(record.ID);
                 Database.SavePatient(record);
@@ -163,7 +137,7 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         private int Merge(Noah4PatientDirectory patient)
         {
-            Noah4Patient existing = ExistingPatient(patient);
+            Noah4Patient existing = Database.GetPatient(patient.forcedid);
             if (patient.ForceUseThisPatientNo)
                 existing.PatientNo = patient.PatientNo;
             return Database.SavePatient(existing);
@@ -178,36 +152,17 @@ namespace PatientManagerServer.ImportExport
             Noah4Session[] stored = merge ? Database.GetSessions(patientId) : new Noah4Session[0];
             foreach (SessionSection section in sessions)
             {
-                Noah4Session session;
-                try
-                {
-                    session = stored.FirstOrDefault(s => s.CreateDate == section.CreateDate)
-                        ?? Database.SaveSession(new Noah4Session() { PatientID = patientId, CreateDate = section.CreateDate });
-                }
-                catch (Exception ex)
-                {
-                    _log.Error(string.Format("PatientImporter: the session of {0} of patient {1} could not be imported", section.CreateDate, patientId), ex);
-                    Errors += 1 + section.Actions.Count;
-                    continue;
-                }
+                Noah4Session session = stored.FirstOrDefault(s => s.CreateDate == section.CreateDate)
+                    ?? Database.SaveSession(new Noah4Session() { PatientID = patientId, CreateDate = section.CreateDate });
 
                 Noah4Action[] present = Database.GetActions(session.ID);
                 foreach (Noah4Action action in section.Actions.Where(a => !present.Any(p => IsSameAction(p, a))))
                 {
-                    try
-                    {
-                        Noah4Action copy = action.Copy();
-                        copy.ID = 0;
-                        copy.SessionID = session.ID;
-                        copy.UserInitials = string.IsNullOrWhiteSpace(action.UserInitials) ? FileUserInitials(action.UserID) : action.UserInitials;
-                        copy.UserID = MapUser(action.UserID, copy.UserInitials);
-                        Database.SaveAction(copy);
-                    }
-                    catch (Exception ex)
-                    {
-                        _log.Error(string.Format("PatientImporter: an action of module {0} of patient {1} could not be imported", action.ModuleID, patientId), ex);
-                        Errors++;
-                    }
+                    Noah4Action copy = action.Copy();
+                    copy.SessionID = session.ID;
+                    copy.UserInitials = string.IsNullOrWhiteSpace(action.UserInitials) ? FileUserInitials(action.UserID) : action.UserInitials;
+                    copy.UserID = Database.FindUserIdByInitials(copy.UserInitials);
+                    Database.SaveAction(copy);
                 }
             }
         }
@@ -217,14 +172,6 @@ namespace PatientManagerServer.ImportExport
             return a.CreateDate == b.CreateDate && a.ModuleID == b.ModuleID && a.DataTypeCode == b.DataTypeCode && a.DataFmtStd == b.DataFmtStd
                 && (a.Description ?? string.Empty) == (b.Description ?? string.Empty)
                 && (a.PublicBlob ?? new byte[0]).SequenceEqual(b.PublicBlob ?? new byte[0]);
-        }
-
-        /// <summary>
-        /// The database's user with these initials or, when none are given, with the initials of the file's user.
-        /// </summary>
-        private int MapUser(int fileUserId, string initials)
-        {
-            return Database.FindUserIdByInitials(string.IsNullOrWhiteSpace(initials) ? FileUserInitials(fileUserId) : initials);
         }
 
         private string FileUserInitials(int fileUserId)

@@ -24,9 +24,6 @@ namespace PatientManagerServer.ImportExport
 
         public PatientsDataXML(string fileName, BusinessAPI businessApi)
         {
-            if (businessApi == null)
-                throw new ArgumentNullException("businessApi");
-
             _businessApi = businessApi;
             _writer = XmlWriter.Create(fileName, new XmlWriterSettings() { Indent = true, NewLineHandling = NewLineHandling.Entitize, Encoding = new UTF8Encoding(false) });
             _writer.WriteStartDocument();
@@ -43,7 +40,7 @@ namespace PatientManagerServer.ImportExport
         public bool ExportPatient(int patientId)
         {
             Noah4Patient patient = _businessApi.Database.GetPatient(patientId);
-            if (patient == null || _writer == null)
+            if (patient == null)
                 return false;
 
             try
@@ -63,11 +60,8 @@ namespace PatientManagerServer.ImportExport
 
         public void XML_Finalize()
         {
-            if (_writer != null)
-            {
-                _writer.WriteEndDocument();
-                Dispose();
-            }
+            _writer.WriteEndDocument();
+            Dispose();
         }
 
         public void Dispose()

@@ -1,6 +1,5 @@
 // Stand-in for the Noah host assembly PatientManagerServer: a patient list read from the in-memory Noah database and
 // handed to the patient list view page by page (the first page at once, the next ones as the view scrolls).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using BusinessSystemExternalControlsLibrary;
@@ -20,9 +19,8 @@ namespace PatientManagerServer
 
         internal PatientList(List<Patient> patients, int bufferSize)
         {
-            _patients = patients ?? new List<Patient>();
-            patientsToAdd = new List<Patient>();
-            LoadFromBuffer(bufferSize > 0 ? bufferSize : _patients.Count);
+            _patients = patients;
+            LoadFromBuffer(bufferSize);
         }
 
         #endregion
@@ -43,9 +41,8 @@ namespace PatientManagerServer
         /// </summary>
         public void LoadFromBuffer(int count)
         {
-            int take = Math.Max(0, Math.Min(count, _patients.Count - _position));
-            patientsToAdd = _patients.Skip(_position).Take(take).ToList();
-            _position += take;
+            patientsToAdd = _patients.Skip(_position).Take(count).ToList();
+            _position += patientsToAdd.Count;
         }
 
         #endregion

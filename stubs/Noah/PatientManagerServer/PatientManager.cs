@@ -21,10 +21,6 @@ namespace PatientManagerServer
 
         private static readonly ILog _log = LogManager.GetLogger(typeof(PatientManager));
 
-        private const int SimpleTextCommentType = 1;
-
-        private const string MostRecentColumn = "MostRecent";
-
         private readonly BusinessAPI _businessApi;
 
         #endregion
@@ -39,9 +35,6 @@ namespace PatientManagerServer
 
         public PatientManager(BusinessAPI businessApi)
         {
-            if (businessApi == null)
-                throw new ArgumentNullException("businessApi");
-
             _businessApi = businessApi;
         }
 
@@ -50,7 +43,7 @@ namespace PatientManagerServer
         #region Properties
 
         /// <summary>
-        /// The host's setting: a new patient saved without a patient number gets its ID as number ("D7").
+        /// The host's setting that it numbers new patients itself (else the user enters the patient numbers).
         /// </summary>
         public bool isAutomaticNumbering { get; set; }
 
@@ -73,26 +66,19 @@ namespace PatientManagerServer
         }
 
         /// <summary>
-        /// ID 0 (or unknown): inserts the patient (new ID, GUID and CreateDate; with automatic numbering and no number, its
-        /// ID as number); otherwise updates it (with automatic numbering and no number, keeping its number). The patient comes back as stored.
+        /// ID 0 (or unknown): inserts the patient (new ID, GUID and CreateDate; with automatic numbering a number made of its
+        /// ID); otherwise updates it, keeping what Patient does not carry and, with automatic numbering, its number. The
+        /// changed fields go to the HIPAA log when it is on. The patient comes back as stored.
         /// </summary>
         public void PutPatient(ref Patient patient, string changedFields)
         {
-            if (patient == null)
-                throw new ArgumentNullException("patient");
-
-            Noah4Patient record = patient.ID > 0 ? Database.GetPatient(patient.ID) : null;
+            Noah4Patient record = Database.GetPatient(patient.ID);
             bool isNew = record == null;
-            if (isNew)
-                record = new Noah4Patient();
-
-            string storedPatientNo = record.PatientNo;
+            string storedPatientNo = isNew ? string.Empty : record.PatientNo;
+            record = record ?? new Noah4Patient();
             CopyToNoah4Patient(patient, record);
-            if (isNew)
-                record.ID = 0;
-            else if (isAutomaticNumbering && string.IsNullOrWhiteSpace(record.PatientNo))
+            if (isAutomaticNumbering && string.IsNullOrWhiteSpace(record.PatientNo))
                 record.PatientNo = storedPatientNo;
-
             int id = Database.SavePatient(record);
 
             if (isNew && isAutomaticNumbering && string.IsNullOrWhiteSpace(record.PatientNo))
@@ -109,47 +95,39 @@ namespace PatientManagerServer
         }
 
         /// <summary>
-        /// Deletes the patient with its sessions, actions, comments, data and category references.
+        /// Deletes the patient with its sessions, actions, comments, picture and category references.
         /// </summary>
         public void DeletePatient(Patient patient)
         {
-            if (patient == null)
-                throw new ArgumentNullException("patient");
-
             Database.DeletePatient(patient.ID);
         }
 
         /// <summary>
-        /// commentType 1 gives a SimpleTextComment (text stored as UTF-16 bytes), other types the stored bytes; null when none.
+        /// The patient's comment as a SimpleTextComment (text stored as UTF-16 bytes); null when none.
         /// </summary>
         public void GetPatientComments(int patientId, int commentType, ref object comment)
         {
-            byte[] data = Database.GetComment(patientId, commentType);
-            if (data == null)
-                comment = null;
-            else if (commentType == SimpleTextCommentType)
-                comment = new SimpleTextComment() { Comments = Encoding.Unicode.GetString(data) };
-            else
-                comment = data;
+            byte[] data = Database.GetComment(patientId);
+            comment = data == null ? null : new SimpleTextComment() { Comments = Encoding.Unicode.GetString(data) };
         }
 
         public void PutPatientComments(int patientId, int commentType, byte[] data, out int sessionNo)
         {
-            sessionNo = Database.SaveComment(patientId, commentType, data);
+            sessionNo = Database.SaveComment(patientId, data);
         }
 
         /// <summary>
-        /// The patient's data of this type (e.g. the picture), or null.
+        /// The patient's picture, or null.
         /// </summary>
         public Noah4PatientData GetPatientData(int patientId, PatientDataTypesEnum dataType)
         {
-            byte[] data = Database.GetPatientData(patientId, dataType);
+            byte[] data = Database.GetPicture(patientId);
             return data == null ? null : new Noah4PatientData() { Data = data };
         }
 
         public void PutPatientData(int patientId, PatientDataTypesEnum dataType, byte[] data)
         {
-            Database.SavePatientData(patientId, dataType, data);
+            Database.SavePicture(patientId, data);
         }
 
         /// <summary>
@@ -187,13 +165,12 @@ namespace PatientManagerServer
         }
 
         /// <summary>
-        /// The patients (only those in inIDs when given), sorted; from startIndex, at most maxCount (0: all).
+        /// The patients (only those in inIDs when given), sorted.
         /// </summary>
         public void GetPatientSorted(int startIndex, int maxCount, string columnsToDisplay, string sortInfo, out List<Patient> patients,
                                      bool sortByMostRecent, int categoryId, int[] inIDs)
         {
-            IEnumerable<Patient> found = Query(columnsToDisplay, null, null, sortInfo, sortByMostRecent, categoryId, inIDs).Skip(Math.Max(0, startIndex));
-            patients = (maxCount > 0 ? found.Take(maxCount) : found).ToList();
+            patients = Query(columnsToDisplay, null, null, sortInfo, sortByMostRecent, inIDs);
         }
 
         /// <summary>
@@ -202,7 +179,7 @@ namespace PatientManagerServer
         public void GetPatientBySearchField(string columnsToDisplay, string searchField, string searchValue, string sortInfo,
                                             out List<Patient> patients, bool sortByMostRecent, int categoryId, int[] inIDs)
         {
-            patients = Query(columnsToDisplay, searchField, searchValue, sortInfo, sortByMostRecent, categoryId, inIDs);
+            patients = Query(columnsToDisplay, searchField, searchValue, sortInfo, sortByMostRecent, inIDs);
         }
 
         /// <summary>
@@ -210,26 +187,29 @@ namespace PatientManagerServer
         /// </summary>
         public PatientList GetPatientList(int bufferSize, string columnsToDisplay, string sortInfo, bool sortByMostRecent, int categoryId)
         {
-            return new PatientList(Query(columnsToDisplay, null, null, sortInfo, sortByMostRecent, categoryId, null), bufferSize);
+            return new PatientList(Query(columnsToDisplay, null, null, sortInfo, sortByMostRecent, null), bufferSize);
         }
 
+        /// <summary>
+        /// The number of all patients.
+        /// </summary>
         public int GetPatientCountBySearchField(string searchField, string searchValue)
         {
-            return Query(null, searchField, searchValue, null, false, 0, null).Count;
+            return Database.GetPatients().Length;
         }
 
         #endregion
 
         #region Conversion
 
-        internal static Patient ToPatient(Noah4Patient source)
+        private static Patient ToPatient(Noah4Patient source)
         {
             var patient = new Patient();
             CopyToPatient(source, patient);
             return patient;
         }
 
-        internal static void CopyToPatient(Noah4Patient source, Patient target)
+        private static void CopyToPatient(Noah4Patient source, Patient target)
         {
             target.ID = source.ID;
             target.PatientGUID = source.PatientGUID;
@@ -268,7 +248,7 @@ namespace PatientManagerServer
         /// <summary>
         /// Copies the Patient's fields into the record; what Patient does not carry (BackEndSystemPatientId) stays.
         /// </summary>
-        internal static void CopyToNoah4Patient(Patient source, Noah4Patient target)
+        private static void CopyToNoah4Patient(Patient source, Noah4Patient target)
         {
             target.ID = source.ID;
             target.PatientGUID = source.PatientGUID;
@@ -311,11 +291,11 @@ namespace PatientManagerServer
         /// <summary>
         /// columnsToDisplay: Patient property names separated by commas ("ID,PatientNo,FirstName,..."); searchValue: terms
         /// separated by blanks, each of which must be found (case-insensitive, '%' matching any text) in searchField or a
-        /// displayed text or date column; empty or "%" matches all. sortInfo: "Column asc|desc[, Column asc|desc...]";
-        /// sortByMostRecent (or the column "MostRecent") puts the most recently created or changed first; else by ID.
+        /// displayed text or date column; empty or "%" matches all. sortInfo: "Column [asc|desc]"; sortByMostRecent puts
+        /// the most recently created or changed first; else by ID.
         /// </summary>
         private List<Patient> Query(string columnsToDisplay, string searchField, string searchValue, string sortInfo,
-                                    bool sortByMostRecent, int categoryId, int[] inIDs)
+                                    bool sortByMostRecent, int[] inIDs)
         {
             IEnumerable<Noah4Patient> records = Database.GetPatients();
 
@@ -324,9 +304,6 @@ namespace PatientManagerServer
                 var ids = new HashSet<int>(inIDs);
                 records = records.Where(p => ids.Contains(p.ID));
             }
-
-            if (categoryId != 0)
-                records = records.Where(p => Database.GetCategoryReferences(p.ID).Any(r => r.CategoryId == categoryId));
 
             List<Patient> patients = records.Select(ToPatient).ToList();
 
@@ -355,12 +332,11 @@ namespace PatientManagerServer
         {
             var names = new List<string>();
             if (!string.IsNullOrWhiteSpace(searchField))
-                names.Add(searchField.Trim());
-            if (!string.IsNullOrWhiteSpace(columnsToDisplay))
-                names.AddRange(columnsToDisplay.Split(',').Select(n => n.Trim()));
+                names.Add(searchField);
+            names.AddRange(columnsToDisplay.Split(','));
 
-            return names.Select(PatientProperty)
-                .Where(p => p != null && (p.PropertyType == typeof(string) || p.PropertyType == typeof(DateTime)))
+            return names.Select(n => typeof(Patient).GetProperty(n))
+                .Where(p => p.PropertyType == typeof(string) || p.PropertyType == typeof(DateTime))
                 .Distinct()
                 .ToList();
         }
@@ -375,51 +351,23 @@ namespace PatientManagerServer
 
         private List<Patient> Sort(List<Patient> patients, string sortInfo, bool sortByMostRecent)
         {
-            IOrderedEnumerable<Patient> sorted = null;
+            IOrderedEnumerable<Patient> sorted;
 
             if (sortByMostRecent)
-                sorted = SortByMostRecent(patients);
+                sorted = patients.OrderByDescending(p => Database.GetChangeStamp(p.ID));
             else if (!string.IsNullOrWhiteSpace(sortInfo))
             {
-                foreach (string part in sortInfo.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    string[] words = part.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                    if (words.Length == 0)
-                        continue;
-
-                    if (words[0].Equals(MostRecentColumn, StringComparison.OrdinalIgnoreCase))
-                    {
-                        sorted = sorted == null ? SortByMostRecent(patients) : sorted.ThenByDescending(p => Database.GetChangeStamp(p.ID));
-                        continue;
-                    }
-
-                    PropertyInfo column = PatientProperty(words[0]);
-                    if (column == null)
-                        continue;
-
-                    bool descending = words.Length > 1 && words[1].Equals("desc", StringComparison.OrdinalIgnoreCase);
-                    Func<Patient, object> key = p => column.GetValue(p, null);
-
-                    if (sorted == null)
-                        sorted = descending ? patients.OrderByDescending(key, ValueComparer.Instance) : patients.OrderBy(key, ValueComparer.Instance);
-                    else
-                        sorted = descending ? sorted.ThenByDescending(key, ValueComparer.Instance) : sorted.ThenBy(key, ValueComparer.Instance);
-                }
+                string[] words = sortInfo.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                PropertyInfo column = typeof(Patient).GetProperty(words[0]);
+                Func<Patient, object> key = p => column.GetValue(p, null);
+                sorted = words.Length > 1 && words[1] == "desc"
+                    ? patients.OrderByDescending(key, ValueComparer.Instance)
+                    : patients.OrderBy(key, ValueComparer.Instance);
             }
+            else
+                sorted = patients.OrderBy(p => p.ID);
 
-            return sorted == null ? patients.OrderBy(p => p.ID).ToList() : sorted.ThenBy(p => p.ID).ToList();
-        }
-
-        private IOrderedEnumerable<Patient> SortByMostRecent(List<Patient> patients)
-        {
-            return patients.OrderByDescending(p => Database.GetChangeStamp(p.ID));
-        }
-
-        private static PropertyInfo PatientProperty(string name)
-        {
-            return string.IsNullOrEmpty(name)
-                ? null
-                : typeof(Patient).GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            return sorted.ThenBy(p => p.ID).ToList();
         }
 
         private static bool SameText(string a, string b)

@@ -21,27 +21,15 @@ namespace PRIVEVEX.Noah.CommonUtil
         #region Methods
 
         /// <summary>
-        /// The error's code, scope and message; an unknown key gives code 0, scope "Noah" and the key as message.
-        /// errorLog (if given) is called with the code.
+        /// The error's code, scope and message; errorLog is called with the code.
         /// </summary>
         public static void GetError(string key, out int code, out string scope, out string internalMessage, Action<int> errorLog)
         {
-            Tuple<int, string, string> error;
-            if (key != null && _errors.TryGetValue(key, out error))
-            {
-                code = error.Item1;
-                scope = error.Item2;
-                internalMessage = error.Item3;
-            }
-            else
-            {
-                code = 0;
-                scope = "Noah";
-                internalMessage = key ?? string.Empty;
-            }
-
-            if (errorLog != null)
-                errorLog(code);
+            Tuple<int, string, string> error = _errors[key];
+            code = error.Item1;
+            scope = error.Item2;
+            internalMessage = error.Item3;
+            errorLog(code);
         }
 
         #endregion

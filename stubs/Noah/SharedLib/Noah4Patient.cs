@@ -82,15 +82,6 @@ namespace NoahSystemCS_SharedLib
 
     public class Noah4PatientDirectory : Noah4Patient
     {
-        #region Constructor
-
-        public Noah4PatientDirectory()
-        {
-            ImportOption = NativeImportOptions.OVERWRITE_NEW;
-        }
-
-        #endregion
-
         #region Properties
 
         public NativeImportOptions ImportOption { get; set; }

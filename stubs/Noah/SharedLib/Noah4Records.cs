@@ -148,7 +148,7 @@ namespace NoahSystemCS_SharedLib
             {
                 WsiID = WsiID,
                 Bespid = Bespid,
-                Patient = Patient == null ? null : Patient.CopyPatient(),
+                Patient = Patient.CopyPatient(),
                 Actions = Actions == null ? new List<Noah4Action>() : Actions.Select(a => a.Copy()).ToList()
             };
         }

@@ -18,7 +18,7 @@ namespace NoahSystemCS_SharedLib
 
             try
             {
-                var settings = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
+                var settings = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Ignore };
                 using (var reader = XmlReader.Create(new MemoryStream(publicBlob), settings))
                 {
                     while (reader.Read())

@@ -146,14 +146,15 @@ namespace PatientManagerControlsLibrary.ViewModel
 
         private void GetPatientsFromWsiDb()
         {
-            Patients = new List<BindablePatientData>();
+            List<BindablePatientData> patients = new List<BindablePatientData>();
             BindablePatientData patient;
             List<Noah4WSIPatientActions> wsiPatients =  _wsiHelper.GetPatientToResolve();
             foreach(Noah4WSIPatientActions wsiPatient in wsiPatients)
             {
                 patient = new BindablePatientData(wsiPatient);
-                Patients.Add(patient);
+                patients.Add(patient);
             }
+            Patients = patients;
         }
 
         #endregion

@@ -185,9 +185,11 @@ namespace PatientManagerServer.ImportExport
         /// </summary>
         private string FreePatientNo(int patientId)
         {
-            string number = patientId.ToString("D7");
-            for (int i = 1; Database.FindPatientIdByPatientNo(number) != 0 && Database.FindPatientIdByPatientNo(number) != patientId; i++)
-                number = patientId.ToString("D7") + "-" + i;
+            string baseNumber = patientId.ToString("D7");
+            string number = baseNumber;
+            int holderId;
+            for (int i = 1; (holderId = Database.FindPatientIdByPatientNo(number)) != 0 && holderId != patientId; i++)
+                number = baseNumber + "-" + i;
             return number;
         }
 

@@ -771,13 +771,12 @@ namespace PatientManagerControlsLibrary.ViewModel
             }
 
 
-            _prevSearchString = obj.ToString();
-
             string advancedSearch = BusinessSystemExternalControlsLibrary.Implementation.DefaultConfigurationData.GetResourceByName("AdvanceSearchRes:tbAdvancedSearch");
 
-            if (_prevSearchString == advancedSearch)
+            if (obj.ToString() == advancedSearch)
                 return;
 
+            _prevSearchString = obj.ToString();
 
             if (string.IsNullOrWhiteSpace(_prevSearchString))
             {

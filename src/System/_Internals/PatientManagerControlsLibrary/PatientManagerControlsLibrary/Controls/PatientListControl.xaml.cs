@@ -367,6 +367,12 @@ namespace PatientManagerControlsLibrary.Controls
                 lv.ScrollIntoView(lv.SelectedItem);
             }
 
+            if (e.AddedItems.Count == 0 && e.RemovedItems.Count > 0 && !lv.Items.Contains(e.RemovedItems[0]))
+            {
+                // rows that left the list are no choice of the user
+                return;
+            }
+
             ObservableCollection<object> selectedItems = new ObservableCollection<object>();
             foreach (object item in lv.SelectedItems)
             {
@@ -397,7 +403,8 @@ namespace PatientManagerControlsLibrary.Controls
             _viewModel = DataContext as PatientListControlViewModel;
             if (_viewModel != null)
             {
-                _viewModel.SearchTextChangedAction(PART_SearchTextBox.Text);
+                string searchText = PART_SearchTextBox.Text;
+                Dispatcher.BeginInvoke(new Action(() => _viewModel.SearchTextChangedAction(searchText)));
             }
         }
 

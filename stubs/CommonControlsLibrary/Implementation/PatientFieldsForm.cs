@@ -68,6 +68,7 @@ namespace CommonControlsLibrary.Implementation
 
             var textBox = new TextBox();
             textBox.SetBinding(TextBox.TextProperty, CreateBinding(patient, id));
+            textBox.IsReadOnly = id == "PatientNo" && patient.IsAutomaticNumbering;
             if (id == "Comments")
             {
                 textBox.AcceptsReturn = true;

@@ -33,6 +33,11 @@ namespace PatientManagerControlsLibrary.Tests
             Assert.Equal("Export the selected patients (2)", both.ExportSelectedPatientsText);
             Assert.Equal("Export the patients in the list (3)", both.ExportListPatientsText);
 
+            // WPF checks the chosen radio button first, then unchecks the old one
+            both.IsExportInXmlFormat = true;
+            both.IsExportUseOnAnotherInstallation = false;
+            Assert.Equal(4, both.PurposeOptionIndex);
+
             var noSelection = ForExport(businessApi, patientManager, new ObservableCollection<object>(), true, true);
             Assert.True(noSelection.IsExportListPatients);
             Assert.False(noSelection.IsExportSelectedPatients);

@@ -127,6 +127,7 @@ namespace PatientManagerServer.ImportExport
             if (!keepNumber && string.IsNullOrWhiteSpace(record.PatientNo))
             {
                 record.PatientNo = FreePatientNo(record.ID);
+                record.PatientGUID = Database.GetPatient(record.ID).PatientGUID;
                 Database.SavePatient(record);
             }
             return record.ID;

@@ -226,7 +226,8 @@ namespace PatientManagerControlsLibrary.ViewModel
                 if (_isExportUseOnAnotherInstallation != value)
                 {
                     _isExportUseOnAnotherInstallation = value;
-                    PurposeOptionIndex = 1;
+                    if (value)
+                        PurposeOptionIndex = 1;
                     OnPropertyChanged("IsExportUseOnAnotherInstallation");
                 }
             }
@@ -244,7 +245,8 @@ namespace PatientManagerControlsLibrary.ViewModel
                 if (_isExportDataForOtherUse != value)
                 {
                     _isExportDataForOtherUse = value;
-                    PurposeOptionIndex = 3;
+                    if (value)
+                        PurposeOptionIndex = 3;
                     OnPropertyChanged("IsExportDataForOtherUse");
                 }
             }
@@ -262,7 +264,8 @@ namespace PatientManagerControlsLibrary.ViewModel
                 if (_isExportInXmlFormat != value)
                 {
                     _isExportInXmlFormat = value;
-                    PurposeOptionIndex = 4;
+                    if (value)
+                        PurposeOptionIndex = 4;
                     OnPropertyChanged("IsExportInXmlFormat");
                 }
             }

@@ -8,10 +8,5 @@ namespace PatientManagerControlsLibrary
         {
             InitializeComponent();
         }
-
-        private void OnCancelClick(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-        }
     }
 }

@@ -152,6 +152,7 @@ namespace PatientManagerControlsLibrary.ViewModel
             catch (Exception ex)
             {
                 log4net.l.log.Error(" PatientManagerControlsLibrary.ViewModel.AddEditPatientViewModel.ctor() " + ex);
+                throw;
             }          
         }
 
@@ -264,9 +265,9 @@ namespace PatientManagerControlsLibrary.ViewModel
                 _bindablePatient.SetChangedProperties(false);
                 numDefined = tempCatList.Count;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                log4net.l.log.Error("PatientManagerControlsLibrary.ViewModel.AddEditPatientViewModel.GetDefinedSelectedCategories() " + ex);
             }
             return numDefined;
         }
@@ -703,9 +704,9 @@ namespace PatientManagerControlsLibrary.ViewModel
                     }
                     _patientManager.PutPatient(ref patient, changedFields);
 
-                    if (!String.IsNullOrEmpty(_bindablePatient.Comments))
+                    if (!String.IsNullOrEmpty(_bindablePatient.Comments) || _bindablePatient.CommentsChanged)
                     {
-                        byte[] b = Encoding.Unicode.GetBytes(_bindablePatient.Comments);
+                        byte[] b = Encoding.Unicode.GetBytes(_bindablePatient.Comments ?? "");
                         int sessNo;
                         _patientManager.PutPatientComments(patient.ID, 1, b, out sessNo);
                     }
@@ -822,14 +823,18 @@ namespace PatientManagerControlsLibrary.ViewModel
             }
         }
 
-        public void OnWindowClosing(object obj)
+        public bool OnWindowClosing(object obj)
         {
             var window = obj as Window;
             if (window.DialogResult == null || window.DialogResult == true)
             {
                 if (ConfirmSaveChanges() == MessageBoxResult.OK)
+                {
                     OnOkCommand(obj);
+                    return window.DialogResult != false;
+                }
             }
+            return false;
         }
 
         private MessageBoxResult ConfirmSaveChanges()

@@ -63,12 +63,12 @@ namespace PatientManagerControlsLibrary
         {
             _vm = DataContext as AddEditPatientViewModel;
 
+            e.Cancel = false;
+
             if (_vm != null)
             {
-                _vm.OnWindowClosing(sender);
+                e.Cancel = _vm.OnWindowClosing(sender);
             }
-
-            e.Cancel = false;
         }
 
         private void OnExpanded(object sender, RoutedEventArgs e)

@@ -580,6 +580,9 @@ namespace PatientManagerControlsLibrary.ViewModel
                 foreach (var session in sessions)
                 {
                     var bSD = new BindableSessionData();
+                    bSD.CreateDate = session.CreateDate;
+                    bSD.ID = session.ID;
+                    bSD.PatientID = session.PatientID;
 
                     // Even if no actions exist for session, add the session.
                     var actions = DatabaseCommandHandler(new Noah4SystemCommand()
@@ -638,9 +641,6 @@ namespace PatientManagerControlsLibrary.ViewModel
                             bADList.Add(bADisplay);
                         }
 
-                        bSD.CreateDate = session.CreateDate;
-                        bSD.ID = session.ID;
-                        bSD.PatientID = session.PatientID;
                         bSD.Actions = bADList;
                     }
                     sessionList.Add(bSD);
@@ -796,16 +796,16 @@ namespace PatientManagerControlsLibrary.ViewModel
 
         private bool PutPatientAndActionsForNew(Noah4Patient patient, List<Noah4Action> actions)
         {
-            patient.ID = (int)DatabaseCommandHandler(new Noah4SystemCommand()
-            {
-                Command = Noah4SystemCommandEnum.UPDATEInsertPatient,
-                SkipSendEvent = true,   // disable notification coming from patient manager itself, otherwise for example Customer Pick-up module gets notification to update the session status.
-                Data = patient,
-            });
-
             #region PatientNo
             if (_isAutomaticNumbering)
             {
+                patient.ID = (int)DatabaseCommandHandler(new Noah4SystemCommand()
+                {
+                    Command = Noah4SystemCommandEnum.UPDATEInsertPatient,
+                    SkipSendEvent = true,   // disable notification coming from patient manager itself, otherwise for example Customer Pick-up module gets notification to update the session status.
+                    Data = patient,
+                });
+
                 var patientNo = patient.ID.ToString("D7");
                 if (string.IsNullOrEmpty(patient.PatientNo) ||
                     patient.PatientNo != patientNo)
@@ -836,7 +836,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                     return false;
                 }
 
-                DatabaseCommandHandler(new Noah4SystemCommand()
+                patient.ID = (int)DatabaseCommandHandler(new Noah4SystemCommand()
                 {
                     Command = Noah4SystemCommandEnum.UPDATEInsertPatient,
                     SkipSendEvent = true,   // disable notification coming from patient manager itself, otherwise for example Customer Pick-up module gets notification to update the session status.
@@ -1002,9 +1002,9 @@ namespace PatientManagerControlsLibrary.ViewModel
                 {
                     //update WSI with correct Noah id.
                     UpdatePatientInWSI();
+                    NewPatients++;
                 }
 
-                NewPatients++;
                 // goto next
                 Resolve(sender);
             }

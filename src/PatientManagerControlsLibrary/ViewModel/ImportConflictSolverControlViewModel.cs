@@ -480,6 +480,9 @@ namespace PatientManagerControlsLibrary.ViewModel
                 foreach (Noah4Session s in sessions)
                 {
                     var session = new CommonControlsLibrary.Model.BindableSessionData();
+                    session.CreateDate = s.CreateDate;
+                    session.ID = s.ID;
+                    session.PatientID = s.PatientID;
                     NoahSystemCS_SharedLib.Noah4Action[] actions =
                                    DatabaseCommandHandler(new NoahSystemCS_SharedLib.Noah4SystemCommand()
                                    {
@@ -532,9 +535,6 @@ namespace PatientManagerControlsLibrary.ViewModel
                             }
                             actionlist.Add(act);
                         }
-                        session.CreateDate = s.CreateDate;
-                        session.ID = s.ID;
-                        session.PatientID = s.PatientID;
                         session.Actions = actionlist;
                     }
                     newSessionList.Add(session);
@@ -757,6 +757,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                             if (_isCancel)
                             {
                                 nhaimport.NHA_ImportFinalize(true);
+                                UnlockPatients();
                                 return;
                             }
 
@@ -897,6 +898,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                             if (_isCancel)
                             {
                                 nhaximport.NHAx_ImportFinalize(true);
+                                UnlockPatients();
                                 return;
                             }
 
@@ -1007,14 +1009,14 @@ namespace PatientManagerControlsLibrary.ViewModel
 
                     if (patients != null && patients.Count() > 0) //This is for when we actually have something to import
                     {
+                        int importErrorCount = 0;
+
                         foreach (Noah4PatientDirectory patient in patients)
                         {
                             PatientsToImport = patients.Count();
                             bool showProgressBar = ShowProgressBar;
                             ShowProgressBar = true;
                             ShowProgressBar = showProgressBar;
-
-                            int importErrorCount = 0;
 
                             int patientstoimport = patients.Where(p => !(p.ImportOption == NativeImportOptions.SKIP)).Count();
                             message = UpdateImportProperties(patientstoimport);
@@ -1027,6 +1029,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                             if (_isCancel)
                             {
                                 csvimport.CSV_ImportFinalize(true);
+                                UnlockPatients();
                                 return;
                             }
 
@@ -1058,16 +1061,16 @@ namespace PatientManagerControlsLibrary.ViewModel
                             };
 
                             PatientsImported = current;
+                        }
 
-                            csvimport.CSV_ImportFinalize(true);
-                            FinalizeImportSettings();
-                            if (importErrorCount > 0)
+                        csvimport.CSV_ImportFinalize(true);
+                        FinalizeImportSettings();
+                        if (importErrorCount > 0)
+                        {
+                            Application.Current.Dispatcher.Invoke(DispatcherPriority.DataBind, new ThreadStart(delegate ()
                             {
-                                Application.Current.Dispatcher.Invoke(DispatcherPriority.DataBind, new ThreadStart(delegate ()
-                                {
-                                    ProgressBarControl.ProgressBarDesc = String.Format("The import had {0} errors, see the log file for further information please", importErrorCount);
-                                }));
-                            }
+                                ProgressBarControl.ProgressBarDesc = String.Format("The import had {0} errors, see the log file for further information please", importErrorCount);
+                            }));
                         }
                     }
                 }

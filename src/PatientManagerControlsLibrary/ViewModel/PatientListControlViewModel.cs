@@ -480,6 +480,9 @@ namespace PatientManagerControlsLibrary.ViewModel
 
                 _configSettings = settings;
 
+                SetValue(PatientsProperty, new ThreadSafeObservableCollection<Patient>());
+                DropDownColumnsCollection = new ThreadSafeObservableCollection<PatientField>();
+
                 _ignoreSortBy = true;
                 SortByColumns = new ObservableCollection<SortableGridViewColumn>();
 
@@ -1557,7 +1560,7 @@ namespace PatientManagerControlsLibrary.ViewModel
 
                     do
                     {
-                        if (fileDialog.ShowDialog().HasValue)
+                        if (fileDialog.ShowDialog() == true)
                         {
                             fileName = fileDialog.FileName;
                             ext = System.IO.Path.GetExtension(fileName).ToLower();
@@ -1565,6 +1568,8 @@ namespace PatientManagerControlsLibrary.ViewModel
                             if (filter.Contains(ext))
                                 break;
                         }
+                        else
+                            return;
                     } while (true);
 
                     LogEQATEC(true, ext);

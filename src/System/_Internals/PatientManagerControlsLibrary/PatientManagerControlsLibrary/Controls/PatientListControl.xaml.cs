@@ -349,6 +349,7 @@ namespace PatientManagerControlsLibrary.Controls
             }
             selectedIndex = lv.SelectedIndex;
             arrowIndex = selectedIndex;
+            isFirstTime = false;
 
             if (oldItem != null)
             {

@@ -786,12 +786,12 @@ namespace PatientManagerControlsLibrary.ViewModel
 
                                             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate ()
                                             {
-                                                CommonControlsLibrary.PatientNoInputWindow inout = new CommonControlsLibrary.PatientNoInputWindow();
-                                                var PatientNoInputControlViewModel = new CommonControlsLibrary.ViewModel.PatientNoInputControlViewModel(_businessApi, tmpimportedPatient);
-                                                inout.DataContext = PatientNoInputControlViewModel;
+                                                CommonControlsLibrary.PatientNoInputWindow patientNoInputWindow = new CommonControlsLibrary.PatientNoInputWindow();
+                                                var patientNoInputViewModel = new CommonControlsLibrary.ViewModel.PatientNoInputControlViewModel(_businessApi, tmpimportedPatient);
+                                                patientNoInputWindow.DataContext = patientNoInputViewModel;
 
                                                 var old = tmpimportedPatient.PatientNo;
-                                                inout.ShowDialog();
+                                                patientNoInputWindow.ShowDialog();
                                                 if (old != tmpimportedPatient.PatientNo)
                                                 {
                                                     tmpimportedPatient.ForceUseThisPatientNo = true;
@@ -824,9 +824,9 @@ namespace PatientManagerControlsLibrary.ViewModel
                                     try
                                     {
                                         //Start of patient import
-                                        var x = SetCursor(System.Windows.Input.Cursors.Wait);
+                                        var oldCursor = SetCursor(System.Windows.Input.Cursors.Wait);
                                         try { nhaimport.ImportPatient(patient, DEFAULT_COUNTRY_CODE, DEFAULT_LANGUAGE_CODE); }
-                                        finally { SetCursor(x); } //Cursor always set back to old value
+                                        finally { SetCursor(oldCursor); } //Cursor always set back to old value
                                     }
                                     catch (Exception ex)
                                     {
@@ -927,12 +927,12 @@ namespace PatientManagerControlsLibrary.ViewModel
 
                                             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate ()
                                             {
-                                                CommonControlsLibrary.PatientNoInputWindow inout = new CommonControlsLibrary.PatientNoInputWindow();
-                                                var PatientNoInputControlViewModel = new CommonControlsLibrary.ViewModel.PatientNoInputControlViewModel(_businessApi, tmpimportedPatient);
-                                                inout.DataContext = PatientNoInputControlViewModel;
+                                                CommonControlsLibrary.PatientNoInputWindow patientNoInputWindow = new CommonControlsLibrary.PatientNoInputWindow();
+                                                var patientNoInputViewModel = new CommonControlsLibrary.ViewModel.PatientNoInputControlViewModel(_businessApi, tmpimportedPatient);
+                                                patientNoInputWindow.DataContext = patientNoInputViewModel;
 
                                                 var old = tmpimportedPatient.PatientNo;
-                                                inout.ShowDialog();
+                                                patientNoInputWindow.ShowDialog();
                                                 if (old != tmpimportedPatient.PatientNo)
                                                 {
                                                     tmpimportedPatient.ForceUseThisPatientNo = true;
@@ -966,9 +966,9 @@ namespace PatientManagerControlsLibrary.ViewModel
                                         patient.forcedid = patientID;
                                         patient.ImportOption = NativeImportOptions.NO_NEW_PATIENTID;
                                     }
-                                    var x = SetCursor(System.Windows.Input.Cursors.Wait);
+                                    var oldCursor = SetCursor(System.Windows.Input.Cursors.Wait);
                                     try { nhaximport.ImportPatient(patient); }
-                                    finally { SetCursor(x); } //Cursor always set back to old value
+                                    finally { SetCursor(oldCursor); } //Cursor always set back to old value
                                     UpdateProgressBar(String.Format(message, current, ProgressBarControl.MaxValue), current);
                                     break;
                             }
@@ -1268,12 +1268,12 @@ namespace PatientManagerControlsLibrary.ViewModel
                                     var tmpimportedPatient = _currentImportedPatient;
                                     Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate ()
                                     {
-                                        CommonControlsLibrary.PatientNoInputWindow inout = new CommonControlsLibrary.PatientNoInputWindow();
-                                        var PatientNoInputControlViewModel = new CommonControlsLibrary.ViewModel.PatientNoInputControlViewModel(_businessApi, tmpimportedPatient);
-                                        inout.DataContext = PatientNoInputControlViewModel;
+                                        CommonControlsLibrary.PatientNoInputWindow patientNoInputWindow = new CommonControlsLibrary.PatientNoInputWindow();
+                                        var patientNoInputViewModel = new CommonControlsLibrary.ViewModel.PatientNoInputControlViewModel(_businessApi, tmpimportedPatient);
+                                        patientNoInputWindow.DataContext = patientNoInputViewModel;
 
                                         var old = tmpimportedPatient.PatientNo;
-                                        inout.ShowDialog();
+                                        patientNoInputWindow.ShowDialog();
                                         if (old != tmpimportedPatient.PatientNo)
                                         {
                                             tmpimportedPatient.ForceUseThisPatientNo = true;

@@ -579,10 +579,10 @@ namespace PatientManagerControlsLibrary.ViewModel
             {
                 foreach (var session in sessions)
                 {
-                    var bSD = new BindableSessionData();
-                    bSD.CreateDate = session.CreateDate;
-                    bSD.ID = session.ID;
-                    bSD.PatientID = session.PatientID;
+                    var sessionData = new BindableSessionData();
+                    sessionData.CreateDate = session.CreateDate;
+                    sessionData.ID = session.ID;
+                    sessionData.PatientID = session.PatientID;
 
                     // Even if no actions exist for session, add the session.
                     var actions = DatabaseCommandHandler(new Noah4SystemCommand()
@@ -593,57 +593,57 @@ namespace PatientManagerControlsLibrary.ViewModel
 
                     if (actions != null)
                     {
-                        var bADList = new List<BindableActionData>();
+                        var actionDataList = new List<BindableActionData>();
 
                         foreach (var action in actions)
                         {
-                            var bADisplay = new BindableActionData();
+                            var actionData = new BindableActionData();
                             var module = GetModuleByAction(action);
 
                             // show user initials, module, manufacturer 
-                            var t = "";
-                            var m = "";
+                            var manufacturer = "";
+                            var moduleName = "";
                             if (module != null)
                             {
-                                t = module.Manufacturer.Name;
-                                m = module.Name;
+                                manufacturer = module.Manufacturer.Name;
+                                moduleName = module.Name;
                             }
                             else
                             {
                                 // Not licensed module so we cannot get it.
-                                var t1 = action.ModuleID >> 16;
+                                var manufacturerCode = action.ModuleID >> 16;
                                 foreach (var man in _businessApi.Manufactures)
                                 {
-                                    if (man.Code == t1)
+                                    if (man.Code == manufacturerCode)
                                     {
-                                        t = man.Name;
+                                        manufacturer = man.Name;
                                         break;
                                     }
                                 }
                             }
                             if (!string.IsNullOrWhiteSpace(action.UserInitials))
                             {
-                                bADisplay.ActionDetails += action.UserInitials;
+                                actionData.ActionDetails += action.UserInitials;
                             }
-                            if (!string.IsNullOrWhiteSpace(t))
+                            if (!string.IsNullOrWhiteSpace(manufacturer))
                             {
-                                bADisplay.ActionDetails += ":" + t;
+                                actionData.ActionDetails += ":" + manufacturer;
                             }
-                            if (!string.IsNullOrWhiteSpace(m))
+                            if (!string.IsNullOrWhiteSpace(moduleName))
                             {
-                                bADisplay.ActionDetails += " - " + m;
+                                actionData.ActionDetails += " - " + moduleName;
                             }
                             else
                             {
-                                bADisplay.ActionDetails += " - " + action.Description;
+                                actionData.ActionDetails += " - " + action.Description;
                             }
 
-                            bADList.Add(bADisplay);
+                            actionDataList.Add(actionData);
                         }
 
-                        bSD.Actions = bADList;
+                        sessionData.Actions = actionDataList;
                     }
-                    sessionList.Add(bSD);
+                    sessionList.Add(sessionData);
                 }
             }
 
@@ -822,13 +822,13 @@ namespace PatientManagerControlsLibrary.ViewModel
             else
             {
                 // Show registration form.
-                var pinw = new PatientNoInputWindow();
+                var patientNoInputWindow = new PatientNoInputWindow();
                 var vm = new PatientNoInputControlViewModel(_businessApi, patient);
-                pinw.DataContext = vm;
+                patientNoInputWindow.DataContext = vm;
 
                 string oldPatientNo = patient.PatientNo;
 
-                pinw.ShowDialog();
+                patientNoInputWindow.ShowDialog();
 
                 string patientNo = patient.PatientNo;
                 if (oldPatientNo == patientNo)

@@ -73,7 +73,7 @@ namespace PatientManagerControlsLibrary.ViewModel
 
         int _patientID;
 
-        bool lSortByMostRecent;
+        bool _sortByMostRecent;
 
         int[] _inIDs;
 
@@ -1110,7 +1110,7 @@ namespace PatientManagerControlsLibrary.ViewModel
         {
             _canScroll = false;
 
-            lSortByMostRecent = SortByMostRecent();
+            _sortByMostRecent = SortByMostRecent();
 
             Thread myNewThread = new Thread(new ParameterizedThreadStart(DoSearchInNewThread));
             this._lastThread = myNewThread;
@@ -1296,7 +1296,7 @@ namespace PatientManagerControlsLibrary.ViewModel
 
                             if (this.View.IsShowAllPatientsChecked)
                             {
-                                _patientList = _patientManager.GetPatientList(100, columnToDisplay, _sortInfo, lSortByMostRecent,
+                                _patientList = _patientManager.GetPatientList(100, columnToDisplay, _sortInfo, _sortByMostRecent,
                                                                           0);
                                 finalPatients = _patientList.patientsToAdd;
                             }
@@ -1307,7 +1307,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                         else
                         {
                             _patientManager.GetPatientBySearchField(columnToDisplay, "PatientNo", searchString, _sortInfo,
-                                                                out finalPatients, lSortByMostRecent, 0, inIDs);
+                                                                out finalPatients, _sortByMostRecent, 0, inIDs);
                         }
 
                         this.Dispatcher.InvokeIfRequired(() =>
@@ -1778,12 +1778,12 @@ namespace PatientManagerControlsLibrary.ViewModel
             {
                 log4net.l.log.Error("PatientManagerControlsLibrary.ViewModel.PatientListControlViewModel.OnExportPatientsCommand() " + ex);
                 
-                int patientsID;
+                int code;
                 string msg;
                 string windowTitle;
-                PRIVEVEX.Noah.CommonUtil.Text.GetError("tbExportException", out patientsID, out windowTitle, out msg, (id)=>EQATECLog.Noah4ErrorLog(id));
+                PRIVEVEX.Noah.CommonUtil.Text.GetError("tbExportException", out code, out windowTitle, out msg, (id)=>EQATECLog.Noah4ErrorLog(id));
 
-                string msgbxMessage = string.Format("{0} {1}", patientsID, msg);
+                string msgbxMessage = string.Format("{0} {1}", code, msg);
                 string msgbxTitle = "Noah 4 - " + windowTitle;
                 CustomMessageBox.Show(msgbxMessage, msgbxTitle, MessageBoxButton.OK, MessageBoxImage.Error);
             }

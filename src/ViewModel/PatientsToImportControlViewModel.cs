@@ -197,11 +197,11 @@ namespace PatientManagerControlsLibrary.ViewModel
         {
             try
             {
-                List<BindablePatientData> patiensToResolve = new List<BindablePatientData>();
+                List<BindablePatientData> patientsToResolve = new List<BindablePatientData>();
                 if (SelectedPatient != null)
                 {
-                    patiensToResolve.Add(SelectedPatient);
-                    Resolve(patiensToResolve, sender);
+                    patientsToResolve.Add(SelectedPatient);
+                    Resolve(patientsToResolve, sender);
                 }
             }
             catch (Exception ex)

@@ -40,7 +40,7 @@ namespace PatientManagerControlsLibrary.ViewModel
         private string _progressBarHeader;
         private string _progressBarDesc;
         private string _exportSelectedPatientsText;
-        private string _exportExportListPatientsText;
+        private string _exportListPatientsText;
         private ObservableCollection<object> _selectedPatients;
         private int _allOrSearchedPatientsCount;
 
@@ -202,13 +202,13 @@ namespace PatientManagerControlsLibrary.ViewModel
         {
             get
             {
-                return _exportExportListPatientsText;
+                return _exportListPatientsText;
             }
             set
             {
-                if (_exportExportListPatientsText != value)
+                if (_exportListPatientsText != value)
                 {
-                    _exportExportListPatientsText = value;
+                    _exportListPatientsText = value;
                     OnPropertyChanged("ExportListPatientsText");
                 }
             }

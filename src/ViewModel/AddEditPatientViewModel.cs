@@ -641,7 +641,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                 }
 
                 // check for patient number
-                bool isAutomaticNumbering = (bool)_patientManager.isAutomaticNumbering;
+                bool isAutomaticNumbering = _patientManager.isAutomaticNumbering;
                 if (!isAutomaticNumbering)
                 {
                     int patId = (int)DatabaseCommandHandler(new Noah4SystemCommand { Command = Noah4SystemCommandEnum.GET_PATIENT_ID_FROM_PATIENT_NO, Data = _bindablePatient.PatientNo });
@@ -766,7 +766,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                 {
                     var categoryReference = new  Noah4CategoryReference
                     {
-                       CategoryId=(int)category.ID,
+                       CategoryId=category.ID,
                        PatientId=patient.ID
                        
                     };

@@ -277,7 +277,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                     _advancedSearchControlViewModel.CloseSearchCommand = 
                         new DelegateCommand<object>(OnCloseAdvancedCommand);
 
-                        ((AdvancedSearchControlViewModel)_advancedSearchControlViewModel).AdvancedSearch += OnAdvancedSearch;
+                        _advancedSearchControlViewModel.AdvancedSearch += OnAdvancedSearch;
                 }
             }
             get { return _advancedSearchControlViewModel; }
@@ -986,7 +986,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                 if (this._oldValue < newValueInt)
                 {
                     int change = newValueInt - _oldValue;
-                    _patientList.LoadFromBuffer(Convert.ToInt32(change));
+                    _patientList.LoadFromBuffer(change);
                     foreach (Patient p in _patientList.patientsToAdd)
                     {
                         Patients.Add(p);

@@ -610,7 +610,7 @@ namespace PatientManagerControlsLibrary.ViewModel
 
         public void ExportPatients(string fileName, ThreadSafeObservableCollection<Patient> searchedPatients, bool isSearchResults, ProgressBarWindow window)
         {
-            Thread t = new Thread((ThreadStart)(() =>
+            Thread t = new Thread(() =>
             {
                 try
                 {
@@ -713,7 +713,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                         OnOkExportOptionButtonCommand(window);
                     }));
                 }
-            }));
+            });
             t.Start();
         }
         #endregion

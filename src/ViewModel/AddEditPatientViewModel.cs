@@ -162,9 +162,8 @@ namespace PatientManagerControlsLibrary.ViewModel
 
             if (_businessApi != null)
             {
-                var objCmd = cmd;
-                _businessApi.HandleNoahDataWrapper(ref objCmd);
-                return objCmd;
+                _businessApi.HandleNoahDataWrapper(ref cmd);
+                return cmd;
             }
             else
             {

@@ -550,13 +550,11 @@ namespace PatientManagerControlsLibrary.ViewModel
         /// <returns></returns>
         private Module GetModuleByAction(NoahSystemCS_SharedLib.Noah4Action act)
         {
-            Module mod = new Module();
             foreach (Module m in _businessApi.Modules)
             {
                 if (m.ModuleID == act.ModuleID)
                 {
-                    mod = m;
-                    return mod;
+                    return m;
                 }
             }
 
@@ -568,8 +566,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                     {
                         if (m.ModuleID == ma.ModuleID)
                         {
-                            mod = m;
-                            return mod;
+                            return m;
                         }
                     }
                 }
@@ -1773,9 +1770,8 @@ namespace PatientManagerControlsLibrary.ViewModel
         {
             if (_businessApi != null)
             {
-                object ret = cmd;
-                _businessApi.HandleNoahDataWrapper(ref ret);
-                return ret;
+                _businessApi.HandleNoahDataWrapper(ref cmd);
+                return cmd;
             }
             return null;
         }

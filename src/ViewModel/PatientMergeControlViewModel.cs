@@ -500,9 +500,8 @@ namespace PatientManagerControlsLibrary.ViewModel
         {
             if (_businessApi != null)
             {
-                var noahCommand = cmd;
-                _businessApi.HandleNoahDataWrapper(ref noahCommand);
-                return noahCommand;
+                _businessApi.HandleNoahDataWrapper(ref cmd);
+                return cmd;
             }
             return null;
         }
@@ -652,13 +651,11 @@ namespace PatientManagerControlsLibrary.ViewModel
 
         private Himsa.Noah.BusinessAPI.Module GetModuleByAction(Noah4Action act)
         {
-            var mod = new Himsa.Noah.BusinessAPI.Module();
             foreach (Himsa.Noah.BusinessAPI.Module module in _businessApi.Modules)
             {
                 if (module.ModuleID == act.ModuleID)
                 {
-                    mod = module;
-                    return mod;
+                    return module;
                 }
             }
             // Module Alias detection
@@ -670,8 +667,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                     {
                         if (module2.ModuleID == module.ModuleID)
                         {
-                            mod = module2;
-                            return mod;
+                            return module2;
                         }
                     }
                 }
@@ -852,11 +848,9 @@ namespace PatientManagerControlsLibrary.ViewModel
 
         private void PutActions(Noah4Patient patient, List<Noah4Action> actions)
         {
-            var acts = actions;
-
-            if (acts != null)
+            if (actions != null)
             {
-                foreach (var act in acts)
+                foreach (var act in actions)
                 {
                     string xmlErrors = string.Empty;
                     if (NoahValidateXMLFormat.ValidateActionBlob(act.PublicBlob, act.DataTypeCode, act.DataFmtStd,

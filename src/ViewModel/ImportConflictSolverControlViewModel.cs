@@ -24,9 +24,9 @@ namespace PatientManagerControlsLibrary.ViewModel
     {
         #region Properties & Variables
 
-        private const int DEFAULT_COUNTRY_CODE = 1033;
+        internal const int DEFAULT_COUNTRY_CODE = 1033;
 
-        private const int DEFAULT_LANGUAGE_CODE = 1033;
+        internal const int DEFAULT_LANGUAGE_CODE = 1033;
 
         private List<CommonControlsLibrary.Model.BindableSessionData> _sessionList;
         public List<CommonControlsLibrary.Model.BindableSessionData> SessionList

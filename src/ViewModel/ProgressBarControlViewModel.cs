@@ -480,7 +480,7 @@ namespace PatientManagerControlsLibrary.ViewModel
                     message = DefaultConfigurationData.GetResourceByName("PatientDataRes:tbExportingPatients");
                 }));
 
-                using (PatientManagerServer.ImportExport.NHA_Writer exporter = new PatientManagerServer.ImportExport.NHA_Writer(fileName, 1033, 1033, _businessApi))
+                using (PatientManagerServer.ImportExport.NHA_Writer exporter = new PatientManagerServer.ImportExport.NHA_Writer(fileName, ImportConflictSolverControlViewModel.DEFAULT_COUNTRY_CODE, ImportConflictSolverControlViewModel.DEFAULT_LANGUAGE_CODE, _businessApi))
                 {
 
                     PatientSectionClientInfo[] ClientInfo;
